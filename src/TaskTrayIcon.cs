@@ -9,6 +9,7 @@ using ZennoTo.MonitoringManager;
 using ZennoTo.MonitoringManager.TaskTray;
 using ZennoTo.BaseComponents;
 using ZennoTo.MonitoringManager.Configuration;
+using LOG_LEVEL = ElneBex.LogLevel;
 
 namespace ZennoTo
 {
@@ -58,7 +59,11 @@ namespace ZennoTo
             /// <summary>
             /// WatchDogサービス停止
             /// </summary>
-            SERVICE_STOP
+            SERVICE_STOP,
+            /// <summary>
+            /// WatchDogサービス起動中、監視オフ
+            /// </summary>
+            INITIALIZING
         };
         /// <summary>
         /// タスクトレイのステータスフィールド
@@ -207,7 +212,7 @@ namespace ZennoTo
             ToolStripMenuItem mainWindowCalleringMenuItem1 = new ToolStripMenuItem();         // 「監視マネージャー画面を開く」を押した場合の動作
             mainWindowCalleringMenuItem1.Text = "監視マネージャー画面を開く";
             mainWindowCalleringMenuItem1.TextAlign = ContentAlignment.MiddleLeft;
-            mainWindowCalleringMenuItem1.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream);
+            mainWindowCalleringMenuItem1.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream);
             mainWindowCalleringMenuItem1.ImageAlign = ContentAlignment.MiddleLeft;
             contextMenu.Items.Add(mainWindowCalleringMenuItem1);
             mainWindowCalleringMenuItem1.Click += new EventHandler(openItem_Click);
@@ -215,7 +220,7 @@ namespace ZennoTo
             ToolStripMenuItem exitItem = new ToolStripMenuItem();         // 「終了」を選択した場合の動作
             exitItem.Text = "終了する";
             exitItem.TextAlign = ContentAlignment.MiddleLeft;
-            exitItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "exit.png")).Stream);
+            exitItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "exit.png")).Stream);
             exitItem.ImageAlign = ContentAlignment.MiddleLeft;
             contextMenu.Items.Add(exitItem);
             exitItem.Click += new EventHandler(exitItem_Click);
@@ -290,28 +295,28 @@ namespace ZennoTo
                 case TaskTrayStatus.NONE: {
                     strMessage = STATUS_WATCHING;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
                     break;
                 }
                 case TaskTrayStatus.NORMAL:
                 {
                     strMessage = STATUS_WATCHING;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
                     break;
                 }
                 case TaskTrayStatus.ALERT:
                 {
                     strMessage = STATUS_ALERT;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth_warning.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth_warning.ico")).Stream;
                     break;
                 }
                 case TaskTrayStatus.STOP:
                 {
                     strMessage = STATUS_STOP;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth_stop.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth_stop.ico")).Stream;
                     break;
                 }
                 // The service-stopped state shares the stop icon with STOP, so only the tooltip
@@ -320,14 +325,14 @@ namespace ZennoTo
                 {
                     strMessage = STATUS_SERVICE_STOP;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth_stop.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth_stop.ico")).Stream;
                     break;
                 }
                 // An unlisted status keeps the normal icon and leaves the tooltip text empty.
                 default:
                 {
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
                     break;
                 }
             }

@@ -3,8 +3,6 @@ namespace ZennoTo.BaseComponents
     using System.Drawing.Imaging;
     using System.Xml.Serialization;
 
-    using ZennoTo.Utilities;
-
     /// <summary>
     /// None is first, so an unset field or default value reads as None.
     /// </summary>

@@ -14,7 +14,7 @@ namespace ZennoTo.Interop
         {
             // This is the all-users application data folder, so every user of the machine shares
             // the same results.
-            FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExampleVendor\\ExampleMonitor\\result");
+            FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Vendor\\ZennoTo\\result");
         }
 
         /// <summary>

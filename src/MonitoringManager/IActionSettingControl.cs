@@ -2,7 +2,6 @@ namespace ZennoTo.MonitoringManager
 {
     using System.Windows.Controls;
     using ZennoTo.BaseComponents;
-    using ZennoTo.ControlLib;
 
     /// <summary>
     /// Each action settings control reports its configured MMAction, unsaved changes and invalid

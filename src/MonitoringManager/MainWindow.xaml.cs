@@ -25,6 +25,8 @@ using ZennoTo.MonitoringManager.Actions;
 using ZennoTo.MonitoringManager.Styles;
 using ZennoTo.MonitoringManager.UserControls;
 using ZennoTo.MonitoringManager.Works.Bots;
+using WatchdogService = ZennoTo.MonitoringManager.Configuration.MMWatchdogService;
+using ManagerData = ZennoTo.MonitoringManager.MManagerData;
 
 namespace ZennoTo.MonitoringManager
 {
@@ -2724,7 +2726,7 @@ namespace ZennoTo.MonitoringManager
         foreach (MMAction action in server.ActionList)
         {
           // 有効な項目だけ診断
-          if (action.Validity == (int)MMAction.X_ValidFlag.On)
+          if (action.Validity == (int)ActionValidity.Valid)
           {
             // アクションごとの結果を取得
             ResultGeneral result = server.GetActionResult(action.Name);
@@ -2981,7 +2983,7 @@ namespace ZennoTo.MonitoringManager
         foreach (MMAction action in server.ActionList)
         {
           // 有効な項目だけ診断
-          if (action.Validity == (int)MMAction.X_ValidFlag.On)
+          if (action.Validity == (int)ActionValidity.Valid)
           {
             // Only enabled actions count. Servers whose actions are all disabled turn off without
             // a confirmation.

@@ -335,6 +335,16 @@ namespace ZennoTo.MonitoringManager
     }
     #endregion
 
+    #region StartupOption
+    /// <summary>
+    /// Values of MManagerData.StartupOption: 1 shows the main window at start (NotifierSetting).
+    /// </summary>
+    public static class StartupOption
+    {
+        public const int NormalWindow = 1;
+    }
+    #endregion
+
     #region ManagerData
     /// <summary>
     /// This root name is the element ReadXml searches for. The constructor values stand for any
@@ -343,6 +353,11 @@ namespace ZennoTo.MonitoringManager
     [XmlRoot("configuration")]
     public class MManagerData
     {
+        /// <summary>
+        /// Values of AnimationStopOption: 0 runs the animation; NotifierSetting writes 1 to stop it.
+        /// </summary>
+        public enum AnimationOption { Run };
+
         [XmlElement("startupOption")]
         public int StartupOption { get; set; }
 
@@ -379,6 +394,11 @@ namespace ZennoTo.MonitoringManager
     public class MManagerServerPicture
     {
         public enum PictureType { Selection, Custom };
+
+        /// <summary>
+        /// The pictures a PictureNumber selects, in the order of the picture combo.
+        /// </summary>
+        public enum MManagerPictureList { SERVER1, SERVER_WEB, SERVER_DB, SERVER_WEB_DB, MAIL_SERVER, SERVER_DOCUMENT, PRINTER_NETWORK, WORKSTATION, WORKSTATION2, LAPTOP, LAPTOP2 };
 
         /// <summary>
         /// Runtime-only link to a server. It stays -1 until UpdateServerPictureServerID matches it

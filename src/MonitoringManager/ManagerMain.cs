@@ -7,13 +7,11 @@ using System.Windows.Media.Imaging;
 using System.ServiceProcess;
 
 using ZennoTo.MonitoringManager.Works;
-using ZennoTo.MonitoringManager.Logs;
-using ZennoTo.MonitoringManager.Utilities;
 using ZennoTo.MonitoringManager.Global;
 using ZennoTo.MonitoringManager.Configuration;
 using ZennoTo.MonitoringManager.SplashScreen;
 
-using ZennoTo.Logs;
+using ElneBex;
 using ZennoTo.BaseComponents;
 using ZennoTo.Interop;
 
@@ -244,7 +242,7 @@ namespace ZennoTo.MonitoringManager
             try
             {
                 // GlobalApplicationDataパスの作成
-                String globalResultDir = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"Crea\ZennoTo\result");
+                String globalResultDir = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"Vendor\ZennoTo\result");
 
                 // サーバー設定フォルダパス取得
                 if (Directory.Exists(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder))
@@ -579,7 +577,7 @@ namespace ZennoTo.MonitoringManager
                         // アクション名を大文字小文字、スペルが同じだったらValidityを返す。
                         if (action.Name == result.ActionName)
                         {
-                            if (action.Validity == MMValidityState.Invalid)
+                            if (action.Validity == ActionValidity.Invalid)
                             {
                                 return false;
                             }
@@ -690,7 +688,7 @@ namespace ZennoTo.MonitoringManager
             // SERVICE_STOP.
             if (App.g_ManagerMain.ServiceController.GetStatus() == ServiceControllerStatus.Running)
             {
-                m_TaskTrayIcon.ChangeTaskTrayStatus(m_serverConfiguration.WatchdogService.Control == WatchdogControl.Enabled ?
+                m_TaskTrayIcon.ChangeTaskTrayStatus(m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.On ?
                     TaskTrayIcon.TaskTrayStatus.NORMAL : TaskTrayIcon.TaskTrayStatus.INITIALIZING);
             }
             else
@@ -711,7 +709,7 @@ namespace ZennoTo.MonitoringManager
             // the tray window without a balloon.
             TaskTrayIcon.TaskTrayStatus statusForInformingMonitoring =
                 (App.g_ManagerMain.ServiceController.GetStatus() == ServiceControllerStatus.Running ?
-                   m_serverConfiguration.WatchdogService.Control == WatchdogControl.Enabled ?
+                   m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.On ?
                        TaskTrayIcon.TaskTrayStatus.NORMAL : TaskTrayIcon.TaskTrayStatus.INITIALIZING
                    : TaskTrayIcon.TaskTrayStatus.SERVICE_STOP);
             m_TaskTrayIcon.ChangeTaskTrayStatus(statusForInformingMonitoring);
@@ -731,7 +729,7 @@ namespace ZennoTo.MonitoringManager
             try
             {
                 // 文字列だけ作成
-                String dirPath = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"Crea\ZennoTo");
+                String dirPath = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"Vendor\ZennoTo");
 
                 // サーバー構成情報が無いか、パスがExistsしなければ、読み込み失敗している
                 if (Directory.Exists(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder))
@@ -816,7 +814,7 @@ namespace ZennoTo.MonitoringManager
         {
             BitmapImage resultPicture = null;
 
-            if (serverPicture.Type == MManagerServerPicture.MManagerServerPictureType.Number)
+            if (serverPicture.Type == MManagerServerPicture.PictureType.Selection)
             {
                 resultPicture = GetBitmapImageFromPictureNumber(serverPicture.PictureNumber);
             }

@@ -11,6 +11,7 @@ using System.ServiceProcess;
 using ZennoTo.MonitoringManager.Configuration;
 using ZennoTo.MonitoringManager.Works;
 using ZennoTo.Interop;
+using MessageStatus = ElneBex.LogLevel;
 
 namespace ZennoTo.MonitoringManager
 {

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using ZennoTo.MonitoringManager.Actions;
 using ZennoTo.MonitoringManager.Works;
 using ZennoTo.BaseComponents;
-using ZennoTo.WorkProcess;
 using ZennoTo.MonitoringManager.Global;
 
 namespace ZennoTo.MonitoringManager
@@ -46,7 +45,7 @@ namespace ZennoTo.MonitoringManager
         {
             m_actionCustom = actionCustom;
 
-            this.checkValidity.IsChecked = (actionCustom.Validity == ManagerGlobal.VALIDITY_OK);
+            this.checkValidity.IsChecked = (actionCustom.Validity == ActionValidity.Valid);
             // CheckInterval is in milliseconds and is shown in seconds, so 30000 shows as "30";
             // integer division truncates, so 1500 shows as "1".
             this.textTerm.textBox.Text = (actionCustom.CheckInterval / 1000).ToString();
@@ -122,7 +121,7 @@ namespace ZennoTo.MonitoringManager
             // onto the action read back from it, so both sets end up in the result.
             m_actionCustom = (MMActionCustom)(recoveryControl.ActionSetting);
 
-            m_actionCustom.Validity = (bool)this.checkValidity.IsChecked ? ManagerGlobal.VALIDITY_OK : ManagerGlobal.VALIDITY_NG;
+            m_actionCustom.Validity = (bool)this.checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid;
             m_actionCustom.Name = this.textName.Text.Trim();
             // Converts seconds back to milliseconds, so 30 becomes 30000. Int32.Parse throws on
             // non-numeric text, so HasFailedInput should pass before this is called.
@@ -148,7 +147,7 @@ namespace ZennoTo.MonitoringManager
             // parsing rule as GetSetting applies, so run this after input validation.
             bool hasChanged = false;
 
-            if (m_actionCustom.Validity != ((bool)this.checkValidity.IsChecked ? ManagerGlobal.VALIDITY_OK : ManagerGlobal.VALIDITY_NG))
+            if (m_actionCustom.Validity != ((bool)this.checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid))
             {
                 hasChanged = true;
             }

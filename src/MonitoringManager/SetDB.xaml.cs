@@ -3,12 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using ZennoTo.BaseComponents;
-using ZennoTo.Common;
-using ZennoTo.Interop.Util;
 using ZennoTo.Interop;
 using ZennoTo.MonitoringManager.Actions;
 using ZennoTo.MonitoringManager.Global;
-using ZennoTo.MonitoringManager.Base;
 using ZennoTo.MonitoringManager.Works;
 
 namespace ZennoTo.MonitoringManager

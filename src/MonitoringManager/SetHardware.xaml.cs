@@ -1,15 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ZennoTo.Common;
-using ZennoTo.Interop.Util;
 using ZennoTo.Interop;
 using ZennoTo.BaseComponents;
 using ZennoTo.MonitoringManager.Actions;
 using ZennoTo.MonitoringManager.Global;
-using ZennoTo.MonitoringManager.Base;
 using ZennoTo.MonitoringManager.Works;
-using ZennoTo.MonitoringManager.UserControls.Commons;
 
 namespace ZennoTo.MonitoringManager
 {

@@ -195,7 +195,7 @@ namespace ZennoTo.MonitoringManager
                 catch (Exception ex)
                 {
                     // A dialog failure is only logged. The process text stays as it was.
-                    App.g_log.Write(ManagerGlobal.LogLevel.ERROR, string.Format("SetProcess : Error : {0}", ex.ToString())
+                    App.g_log.Write(ElneBex.LogLevel.ERROR, string.Format("SetProcess : Error : {0}", ex.ToString())
                         , "Recovery::Button_Click");
                 }
             }

@@ -48,9 +48,9 @@ namespace ZennoTo.MonitoringManager.Configuration
         {
             NotifierSetting = new MMNotifierSetting();
             NotifierMail = new MMNotifierMail();
-            // On a typical system this resolves to C:\ProgramData\Obtelio\ZennoTo, shared by all
+            // On a typical system this resolves to C:\ProgramData\Vendor\ZennoTo, shared by all
             // users.
-            FolderPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"Obtelio\ZennoTo");
+            FolderPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"Vendor\ZennoTo");
             FileName = "notifier.config";
             m_log = log;
         }
@@ -233,6 +233,14 @@ namespace ZennoTo.MonitoringManager.Configuration
 
             writer.WriteEndElement();
         }
+    }
+
+    /// <summary>
+    /// Values of MMNotifierSetting.BalloonEnabled: 0 means no balloon.
+    /// </summary>
+    public static class MMBalloonStatus
+    {
+        public const int NO = 0;
     }
 
     /// <summary>

@@ -17,6 +17,11 @@ namespace ZennoTo.MonitoringManager.Controls
 			ping,
 			port,
 			db,
+			web,
+			hardware,
+			eventLog,
+			process,
+			custom,
 		}
 
 		public ImageType SelectionImage { get; set; }
@@ -29,21 +34,33 @@ namespace ZennoTo.MonitoringManager.Controls
 		/// 画像を設定
 		public void SetImage(ImageType type)
 		{
-			// Status text is fixed per type and not taken from a check result. An undefined value
-			// leaves image and text unchanged.
+			// Only the image is set here; the owner sets textStatus and textLastupdate from the
+			// check result. An undefined value leaves the image unchanged.
 			switch (type)
 			{
 				case ImageType.ping:
 					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionPing.png", UriKind.Relative));
-					this.textStatus.Text = "正常";
 					break;
 				case ImageType.port:
 					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionPort.png", UriKind.Relative));
-					this.textStatus.Text = "稼働していません";
 					break;
 				case ImageType.db:
 					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionDB.png", UriKind.Relative));
-					this.textStatus.Text = "稼働していません";
+					break;
+				case ImageType.web:
+					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionWeb.png", UriKind.Relative));
+					break;
+				case ImageType.hardware:
+					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionHardware.png", UriKind.Relative));
+					break;
+				case ImageType.eventLog:
+					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionEventLog.png", UriKind.Relative));
+					break;
+				case ImageType.process:
+					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionProcess.png", UriKind.Relative));
+					break;
+				case ImageType.custom:
+					this.imageControl.Source = new BitmapImage(new Uri(@"/Images/Settings/ActionCustom.png", UriKind.Relative));
 					break;
 			}
 		}

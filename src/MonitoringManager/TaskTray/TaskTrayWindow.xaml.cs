@@ -186,7 +186,7 @@ namespace ZennoTo.MonitoringManager.TaskTray
 
 				// A server counts once if any of its actions has Validity 1, and the break keeps
 				// it from being counted again.
-				foreach (var action in target.ActionList)
+				foreach (BaseComponents.MMAction action in target.ActionList)
 				{
 					if (action.Validity == 1)
 					{

@@ -12,6 +12,7 @@ using ZennoTo.MonitoringManager.Works;
 using ZennoTo.MonitoringManager.Global;
 using ZennoTo.MonitoringManager.Controls;
 using System.ComponentModel;
+using ElneBex;
 
 namespace ZennoTo.MonitoringManager.UserControls
 {
@@ -247,7 +248,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// <param name="e"></param>
         void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            App.g_log.Write(Log.Level.Debug, "TargetServerControl Loaded.", "TargetServerControl::UserControl_Loaded");
+            App.g_log.Write(LogLevel.Debug, "TargetServerControl Loaded.", "TargetServerControl::UserControl_Loaded");
             LoadServerInfo();
             // The flag is set only after LoadServerInfo finishes, so serverProp_PropertyChanged
             // ignores anything raised while the control is being filled.
@@ -370,7 +371,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// </summary>
         private void LoadServerInfo()
         {
-            App.g_log.Write(Log.Level.Debug, "Start LoadServerInfo.", "TargetServerControl::LoadServerInfo");
+            App.g_log.Write(LogLevel.Debug, "Start LoadServerInfo.", "TargetServerControl::LoadServerInfo");
             // With no server info, nothing is loaded and ServerID stays at 0.
             if (m_TargetServerInfo == null)
             {
@@ -385,7 +386,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 //タイトル名の受け渡し
                 this.textServer.Text = m_TargetServerInfo.Name;
                 //画像の受け渡し  場所はここ
-                if (m_managerServerPicture.Type == MManagerServerPicture.PictureType.Defalut)
+                if (m_managerServerPicture.Type == MManagerServerPicture.PictureType.Selection)
                 {
                     // For default pictures, PictureNumber is used directly as the combo index
                     // (items 0 to 3). Setting it raises SelectionChanged, which loads the image.
@@ -470,14 +471,14 @@ namespace ZennoTo.MonitoringManager.UserControls
                 //溜まった画面の処理を行う
                 System.Windows.Forms.Application.DoEvents();
 
-                App.g_log.Write(Log.Level.Debug, "Exit LoadServerInfo.", "TargetServerControl::LoadServerInfo");
+                App.g_log.Write(LogLevel.Debug, "Exit LoadServerInfo.", "TargetServerControl::LoadServerInfo");
             }
             catch (Exception e)
             {
                 // Any failure while loading ends here. Whatever was already filled in stays as it
                 // is.
                 MessageBox.Show("サーバー情報の表示に失敗しました。\r\n" + e.Message, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Warning);
-                App.g_log.Write(Log.Level.Error, e.Message, "MainWindow:LoadServerInfo");
+                App.g_log.Write(LogLevel.Error, e.Message, "MainWindow:LoadServerInfo");
             }
         }
 
@@ -534,7 +535,7 @@ namespace ZennoTo.MonitoringManager.UserControls
             
             #endregion
 
-            App.g_log.Write(Log.Level.Debug, string.Format("GetTargetServerInfo: name:{0} ip:{1} port:{2} type:{3} time:{4}",serverProperty.Name,serverProperty.IPAddress,serverProperty.Port,serverProperty.Type.ToString(),serverProperty.RebootWaitingTime.ToString()), "TargetServerControl::GetTargetServerInfo");
+            App.g_log.Write(LogLevel.Debug, string.Format("GetTargetServerInfo: name:{0} ip:{1} port:{2} type:{3} time:{4}",serverProperty.Name,serverProperty.IPAddress,serverProperty.Port,serverProperty.Type.ToString(),serverProperty.RebootWaitingTime.ToString()), "TargetServerControl::GetTargetServerInfo");
             //主要な情報の取得
             m_TargetServerInfo.Name = serverProperty.Name;
             m_TargetServerInfo.IPAddress = serverProperty.IPAddress;
@@ -567,7 +568,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 m_TargetServerInfo.ActionList.Add(actionSetting);
             }
 
-            App.g_log.Write(Log.Level.Debug, "GetTargetServerInfo suceeded.", "TargetServerControl::GetTargetServerInfo");
+            App.g_log.Write(LogLevel.Debug, "GetTargetServerInfo suceeded.", "TargetServerControl::GetTargetServerInfo");
 
             return m_TargetServerInfo;
         }
@@ -661,7 +662,7 @@ namespace ZennoTo.MonitoringManager.UserControls
             m_managerServerPicture.TargetServerID = ServerID;
             // The last combo item means a custom picture. PictureNumber stores the selected index
             // in both cases.
-            m_managerServerPicture.Type = comboServerImage.SelectedIndex == comboServerImage.Items.Count - 1 ? MManagerServerPicture.PictureType.Custom : MManagerServerPicture.PictureType.Defalut;
+            m_managerServerPicture.Type = comboServerImage.SelectedIndex == comboServerImage.Items.Count - 1 ? MManagerServerPicture.PictureType.Custom : MManagerServerPicture.PictureType.Selection;
             m_managerServerPicture.PictureNumber = comboServerImage.SelectedIndex;
 
             if (ServerPictureChanged != null)
@@ -900,7 +901,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// <param name="deleteAction"></param>
         void actionControl_SettingDeleteRequest(MMAction deleteAction)
         {
-            App.g_log.Write(Log.Level.Debug, "Receive SettingDeleteRequest.", "TargetServerControl::actionControl_SettingDeleteRequest");
+            App.g_log.Write(LogLevel.Debug, "Receive SettingDeleteRequest.", "TargetServerControl::actionControl_SettingDeleteRequest");
 
             // Only the first child with a matching ActionID is removed.
             // m_TargetServerInfo.ActionList is not changed here; it is rebuilt on the next
@@ -924,7 +925,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// <param name="deleteAction"></param>
         protected virtual void OnServerTypeActionAddingRequest(MMAction deleteAction)
         {
-            App.g_log.Write(Log.Level.Debug, "Receive OnServerTypeActionAddingRequest.", "TargetServerControl::OnServerTypeActionAddingRequest");
+            App.g_log.Write(LogLevel.Debug, "Receive OnServerTypeActionAddingRequest.", "TargetServerControl::OnServerTypeActionAddingRequest");
             if (ServerActionDeleteRequest != null)
             {
                 ServerActionDeleteRequest(this, deleteAction);
@@ -1031,7 +1032,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 }
                 catch(Exception exc)
                 {
-                    App.g_log.Write(Log.Level.Error, string.Format("Error : {0}", exc.ToString()), "TargetServerControl::buttonImageCustom_Click");
+                    App.g_log.Write(LogLevel.Error, string.Format("Error : {0}", exc.ToString()), "TargetServerControl::buttonImageCustom_Click");
                 }
             }
 
@@ -1050,7 +1051,7 @@ namespace ZennoTo.MonitoringManager.UserControls
             }
             catch(Exception x)
             {
-                App.g_log.Write(Log.Level.Error, string.Format("Error2 : {0}", x.ToString()), "TargetServerControl::buttonImageCustom_Click");
+                App.g_log.Write(LogLevel.Error, string.Format("Error2 : {0}", x.ToString()), "TargetServerControl::buttonImageCustom_Click");
             }
         }
     }

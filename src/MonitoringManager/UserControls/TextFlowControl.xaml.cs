@@ -20,7 +20,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// </summary>
         public enum TextFlowStatus
         {
-            NONE, NORMAL, ALERT, STOP, SERVICE_STOP
+            NONE, NORMAL, ALERT, STOP, SERVICE_STOP, NO_ACTION
         }
 
         private Storyboard m_storyboardLeft;

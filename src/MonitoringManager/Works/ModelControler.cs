@@ -422,14 +422,14 @@ namespace ZennoTo.MonitoringManager.Works
                     resourceKey = "connectionGrayAnimation";
                     break;
                 case ConnectionMode.Safe:
-                    resourceKey = direction == ActionDirection.ServerToMManager ? "connectionActiveBlueAnimation" : "connectionActiveGreenAnimation";
+                    resourceKey = direction == ActionDirection.Active ? "connectionActiveBlueAnimation" : "connectionActiveGreenAnimation";
                     break;
                 case ConnectionMode.Alerm:
                     resourceKey = "connectionActiveRedAnimation";
                     break;
                 default:
                     // Any value outside the enum is treated like Safe.
-                    resourceKey = direction == ActionDirection.ServerToMManager ? "connectionActiveBlueAnimation" : "connectionActiveGreenAnimation";
+                    resourceKey = direction == ActionDirection.Active ? "connectionActiveBlueAnimation" : "connectionActiveGreenAnimation";
                     break;
             }
             // TryFindResource returns null instead of throwing when the key is not found.
@@ -438,8 +438,8 @@ namespace ZennoTo.MonitoringManager.Works
             foreach (_3DModelControl connectionModel in m_connectionList)
             {
                 // The direction also picks which of the server's two lines is animated: the active
-                // line for ServerToMManager, the passive line otherwise.
-                model3DName = direction == ActionDirection.ServerToMManager ? String.Format("Server{0}ActiveConnection", serverID) : String.Format("Server{0}PassiveConnection", serverID);
+                // line for Active, the passive line otherwise.
+                model3DName = direction == ActionDirection.Active ? String.Format("Server{0}ActiveConnection", serverID) : String.Format("Server{0}PassiveConnection", serverID);
                 if (connectionModel.Name == model3DName)
                 {
                     // The storyboard comes from the window resources and is retargeted to this
