@@ -521,7 +521,7 @@ namespace ZennoTo.MonitoringManager
         }
 
         /// <summary>
-        /// 実行ファイルのオープンダイアログを開き、選択されたファイルのパスをセットする
+        /// 実行ファイルのオープンダイアログを開き、選択されたファイルの名前をセットする
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -541,9 +541,9 @@ namespace ZennoTo.MonitoringManager
                 //ダイアログを表示する
                 if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    // The path replaces the text only on OK, and a cancel leaves the current
-                    // value.
-                    this.textProcess.Text = openFileDialog.FileName;
+                    // Only the file name is kept, so C:\Tools\app.exe becomes app.exe, as
+                    // HasFailedInput checks it as a bare file name. A cancel leaves the current value.
+                    this.textProcess.Text = System.IO.Path.GetFileName(openFileDialog.FileName);
                 }
             }
             catch (Exception x)

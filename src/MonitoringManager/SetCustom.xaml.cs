@@ -181,7 +181,7 @@ namespace ZennoTo.MonitoringManager
             {
                 MessageBox.Show(String.Format("[{0}]" + "\r\n" +
                                                     "設定名が正しくありません。以下の文字は使用できません。" + "\r\n" +
-                                                    "{1}", m_actionCustom, checkProc.INVALID_STRING_SERVER), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                                    "{1}", m_actionCustom.Name, checkProc.INVALID_STRING_SERVER), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             if (checkProc.CheckNumeric(this.textTerm.textBox.Text, false) == false)

@@ -89,8 +89,29 @@ namespace ZennoTo.MonitoringManager
                 SettingChanged();
         }
 
+        /// <summary>
+        /// DSN名の一覧をボタンのメニューに表示し、選択されたDSN名をtextDSNにセットする。
+        /// </summary>
         private void buttonDSN_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                // A new menu is built on each click, and any failure (e.g. no ODBC key) is only logged.
+                ContextMenu contextMenu = new ContextMenu();
+                foreach (string dsn in GetDSNList())
+                {
+                    MenuItem menuItem = new MenuItem();
+                    menuItem.Header = dsn;
+                    menuItem.Click += (s, x) => textDSN.Text = dsn;
+                    contextMenu.Items.Add(menuItem);
+                }
+                contextMenu.PlacementTarget = buttonDSN;
+                contextMenu.IsOpen = true;
+            }
+            catch (Exception ex)
+            {
+                App.g_log.Write(ElneBex.LogLevel.ERROR, ex.Message, "SetDB::buttonDSN_Click");
+            }
         }
 
         /// <summary>
