@@ -389,7 +389,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 if (m_managerServerPicture.Type == MManagerServerPicture.PictureType.Selection)
                 {
                     // For default pictures, PictureNumber is used directly as the combo index
-                    // (items 0 to 3). Setting it raises SelectionChanged, which loads the image.
+                    // (items 0 to 10). Setting it raises SelectionChanged, which loads the image.
                     comboServerImage.SelectedIndex = m_managerServerPicture.PictureNumber;
                 }
                 else
