@@ -3117,6 +3117,9 @@ namespace ZennoTo.MonitoringManager
 
       // 保存済みのサーバー情報を読み込み
       m_serverConfiguration.ReadSettings();
+      // ReadSettings replaces the watchdog service settings, so the settings screen is handed the new
+      // ones.
+      m_notifierSettingControl.WatchdogServiceData = m_serverConfiguration.WatchdogService;
 
       // 読み込んだサーバー情報に合わせてサーバー画像情報のサーバーIDを更新する
       m_managerConfiguration.UpdateServerPictureServerID(m_serverConfiguration.ServerInfo);

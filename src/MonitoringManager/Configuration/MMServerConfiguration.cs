@@ -363,7 +363,8 @@ namespace ZennoTo.MonitoringManager.Configuration
 
         public MMWatchdogService()
         {
-            Name = string.Empty;
+            // The service is controlled on this machine (WatchdogServiceController).
+            Name = Environment.MachineName;
             IPAddress = string.Empty;
             IPAddressType = 0;
             PollingInterval = 60000;
