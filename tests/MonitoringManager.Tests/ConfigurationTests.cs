@@ -36,11 +36,11 @@ namespace ZennoTo.MonitoringManager.Tests
                 written.WatchdogService.Port = 50100;
                 written.WatchdogService.Control = (int)MMWatchdogService.WatchdogControl.Off;
 
-                MMTargetServer web = new MMTargetServer { Name = "web01", IPAddress = "127.0.0.1", Port = 50002, Type = TargetServerType.Web, RebootWaitingTime = 60000 };
+                MMTargetServer web = new MMTargetServer { ServerID = 3, Name = "web01", IPAddress = "127.0.0.1", Port = 50002, Type = TargetServerType.Web, RebootWaitingTime = 60000 };
                 web.ActionList.Add(new MMActionPing { Name = "ping1", RecoveryType = RecoveryType.Reboot, Recovery = "Reboot" });
                 web.ActionList.Add(new MMActionWeb { Name = "web1", URL = "http://localhost/", RecoveryType = RecoveryType.ServiceRestart, Recovery = "ServiceRestart", RecoveryInformation = @"W3SVC|a\|b" });
                 web.ActionList.Add(new MMActionPort { Name = "port1", PortNumber = 8080 });
-                MMTargetServer db = new MMTargetServer { Name = "db01", Type = TargetServerType.Database, OSType = TargetServerOSType.Other };
+                MMTargetServer db = new MMTargetServer { ServerID = 7, Name = "db01", Type = TargetServerType.Database, OSType = TargetServerOSType.Other };
                 db.ActionList.Add(new MMActionDatabase { Name = "db1", DSN = "main", ConnectionOnly = 1 });
                 db.ActionList.Add(new MMActionProcess { Name = "proc1", Process = "sqlservr.exe", Number = 2, Validity = ActionValidity.Invalid });
                 db.ActionList.Add(new MMActionHardware { Name = "hw1", CPUThreshold = 90 });
@@ -61,6 +61,7 @@ namespace ZennoTo.MonitoringManager.Tests
                 Assert.Equal(new[] { "db01", "web01" }, read.ServerInfo.Keys.ToArray());
 
                 MMTargetServer readWeb = read.ServerInfo["web01"];
+                Assert.Equal(3, readWeb.ServerID);
                 Assert.Equal("127.0.0.1", readWeb.IPAddress);
                 Assert.Equal(50002, readWeb.Port);
                 Assert.Equal(TargetServerType.Web, readWeb.Type);
@@ -75,7 +76,7 @@ namespace ZennoTo.MonitoringManager.Tests
                 Assert.Equal(8080, ((MMActionPort)readWeb.ActionList[2]).PortNumber);
 
                 MMTargetServer readDb = read.ServerInfo["db01"];
-                Assert.NotEqual(readWeb.ServerID, readDb.ServerID);
+                Assert.Equal(7, readDb.ServerID);
                 Assert.Equal(TargetServerOSType.Other, readDb.OSType);
                 Assert.Equal(new[] { ActionType.Database, ActionType.Process, ActionType.Hardware, ActionType.EventLog, ActionType.Custom },
                              readDb.ActionList.Cast<MMAction>().Select(a => a.Type).ToArray());

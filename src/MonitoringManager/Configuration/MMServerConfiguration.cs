@@ -123,8 +123,8 @@ namespace ZennoTo.MonitoringManager.Configuration
 
         /// <summary>
         /// [メソッド] XMLデータを読み込む
-        /// Server and action IDs are not saved: each server read gets the next ID from 1, and its
-        /// actions get theirs from 1. Each action's type comes from the element it is stored under.
+        /// Action IDs are not saved: each server's actions get theirs from 1. Each action's type
+        /// comes from the element it is stored under.
         /// </summary>
         /// <param name="reader">読み込み対象のXmlReader</param>
         private void ReadXml(XmlReader reader)
@@ -132,7 +132,6 @@ namespace ZennoTo.MonitoringManager.Configuration
             XmlSerializer serializerWatchdogService = new XmlSerializer(typeof(MMWatchdogService));
             XmlSerializer serializerTargetServer = new XmlSerializer(typeof(MMTargetServer));
             SortedList<string, MMTargetServer> serverInfo = new SortedList<string, MMTargetServer>();
-            int serverID = 0;
 
             // Deserialize moves the reader past the element it reads, so the next node is already
             // current: it is examined before Read is called again.
@@ -156,7 +155,6 @@ namespace ZennoTo.MonitoringManager.Configuration
                     MMTargetServer ret = serializerTargetServer.Deserialize(reader) as MMTargetServer;
                     if (ret != null)
                     {
-                        ret.ServerID = ++serverID;
                         int actionID = 0;
                         foreach (MMAction action in ret.ActionList)
                         {
@@ -235,9 +233,10 @@ namespace ZennoTo.MonitoringManager.Configuration
     public class MMTargetServer
     {
         /// <summary>
-        /// サーバーを一意に識別するID（保存しない）
+        /// サーバーを一意に識別するID
+        /// Saved, so that reading the file again (Cancel) keeps the IDs the scene's models use.
         /// </summary>
-        [XmlIgnore]
+        [XmlElement("serverID")]
         public int ServerID { get; set; }
 
         [XmlElement("name")]
