@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using System.Xml.Schema;
 using System.Xml.Serialization;
 using ElneBex;
 using ZennoTo.BaseComponents;
@@ -54,15 +53,6 @@ namespace ZennoTo.MonitoringManager.Configuration
             FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Vendor\ZennoTo");
             FileName = "servers.config";
             m_log = log;
-        }
-
-        /// <summary>
-        /// [メソッド] スキーマを取得する
-        /// </summary>
-        /// <returns>スキーマ</returns>
-        private XmlSchema GetSchema()
-        {
-            return null;
         }
 
         /// <summary>
