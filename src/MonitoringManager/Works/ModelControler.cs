@@ -442,9 +442,9 @@ namespace ZennoTo.MonitoringManager.Works
                 model3DName = direction == ActionDirection.Active ? String.Format("Server{0}ActiveConnection", serverID) : String.Format("Server{0}PassiveConnection", serverID);
                 if (connectionModel.Name == model3DName)
                 {
-                    // The storyboard comes from the window resources and is retargeted to this
-                    // line before it starts.
-                    Storyboard.SetTargetName(storyboard, connectionModel.Name);
+                    // The storyboard is a fresh copy from the window resources; it is pointed at
+                    // this line's model itself, since a non-shared resource has no name scope.
+                    Storyboard.SetTarget(storyboard, connectionModel.GetVisualModel());
                     connectionModel.MovingStoryboard = storyboard;
                     connectionModel.MovingStoryboard.Begin();
                     break;
