@@ -115,6 +115,19 @@ namespace ZennoTo.MonitoringManager.Tests
         }
 
         [Fact]
+        public void ServerSettings_CancelBeforeFirstApply_DropsTheAddedServer()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                MMServerConfiguration configuration = NewServerConfiguration(folder.Path);
+                configuration.AddServerInfo(new MMTargetServer { Name = "a" });
+
+                configuration.ReadSettings();
+                Assert.Empty(configuration.ServerInfo);
+            }
+        }
+
+        [Fact]
         public void ServerSettings_BrokenFile_IsRethrown()
         {
             using (TempFolder folder = new TempFolder())

@@ -85,11 +85,13 @@ namespace ZennoTo.MonitoringManager.Configuration
         public void ReadSettings()
         {
             String configurationPath = Path.Combine(this.FolderPath, this.FileName);
-            // A missing file is not an error: it is logged and the constructor defaults stay in
-            // place.
+            // A missing file is not an error: it is logged and the settings go back to the
+            // constructor defaults, the saved state of a file never written.
             if (!File.Exists(configurationPath))
             {
                 m_log.Write(LogLevel.INFO, "Setting File does not exist.", "MMServerConfiguration::ReadSettings");
+                ServerInfo = new SortedList<string, MMTargetServer>();
+                WatchdogService = new MMWatchdogService();
                 return;
             }
 
