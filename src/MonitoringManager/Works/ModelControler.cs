@@ -442,11 +442,16 @@ namespace ZennoTo.MonitoringManager.Works
                 model3DName = direction == ActionDirection.Active ? String.Format("Server{0}ActiveConnection", serverID) : String.Format("Server{0}PassiveConnection", serverID);
                 if (connectionModel.Name == model3DName)
                 {
-                    // The storyboard is a fresh copy from the window resources; it is pointed at
-                    // this line's model itself, since a non-shared resource has no name scope.
-                    Storyboard.SetTarget(storyboard, connectionModel.GetVisualModel());
+                    // The storyboard is a fresh copy from the window resources, which has no name
+                    // scope of its own, so it is begun on the window where the line's name is
+                    // registered. The line's previous copy is stopped so its clock does not run on.
+                    Storyboard.SetTargetName(storyboard, connectionModel.Name);
+                    if (connectionModel.MovingStoryboard != null)
+                    {
+                        connectionModel.MovingStoryboard.Stop(m_window);
+                    }
                     connectionModel.MovingStoryboard = storyboard;
-                    connectionModel.MovingStoryboard.Begin();
+                    connectionModel.MovingStoryboard.Begin(m_window, true);
                     break;
                 }
             }
@@ -462,7 +467,7 @@ namespace ZennoTo.MonitoringManager.Works
             {
                 if (connectionModel.MovingStoryboard != null)
                 {
-                    connectionModel.MovingStoryboard.Stop();
+                    connectionModel.MovingStoryboard.Stop(m_window);
                 }
             }
         }
