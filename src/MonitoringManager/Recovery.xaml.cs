@@ -213,8 +213,9 @@ namespace ZennoTo.MonitoringManager
             textService.TextChanged += new System.Windows.Controls.TextChangedEventHandler(ValueChanged);
             comboCustomDll.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ValueChanged);
             // Typing a DLL name into the editable combo leaves the selection unchanged, so
-            // SelectionChanged alone does not report it.
-            comboCustomDll.TextInput += new TextCompositionEventHandler(ValueChanged);
+            // SelectionChanged alone does not report it. The inner text box marks TextInput handled,
+            // so handled events are asked for.
+            comboCustomDll.AddHandler(UIElement.TextInputEvent, new TextCompositionEventHandler(ValueChanged), true);
             textCustomClass.TextChanged += new System.Windows.Controls.TextChangedEventHandler(ValueChanged);
             comboRecoveryType.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ValueChanged);
 

@@ -69,6 +69,8 @@ namespace ZennoTo.MonitoringManager
             animation.RepeatBehavior = new RepeatBehavior(3);
             animation.AutoReverse = true;
             animation.Duration = new Duration(TimeSpan.FromMilliseconds(500));
+            // Afterwards the editor goes back to full opacity instead of holding the last value, 0.
+            animation.FillBehavior = FillBehavior.Stop;
             this.borderServerProperty.BeginAnimation(Border.OpacityProperty, animation);
         }
 

@@ -80,8 +80,8 @@ namespace ZennoTo.MonitoringManager
             this.textName.TextChanged += new TextChangedEventHandler(ValueChanged);
             this.comboCustomDll.SelectionChanged += new SelectionChangedEventHandler(ValueChanged);
             // SelectionChanged covers picks from the list, and TextInput covers typing into the
-            // editable box.
-            this.comboCustomDll.TextInput += new TextCompositionEventHandler(ValueChanged);
+            // editable box. The inner text box marks TextInput handled, so handled events are asked for.
+            this.comboCustomDll.AddHandler(UIElement.TextInputEvent, new TextCompositionEventHandler(ValueChanged), true);
             this.textCustomClass.TextChanged += new TextChangedEventHandler(ValueChanged);
             this.radioButtonActive.Checked    += new RoutedEventHandler(ValueChanged);
             this.radioButtonActive.Unchecked += new RoutedEventHandler(ValueChanged);
