@@ -340,7 +340,11 @@ namespace ZennoTo
             // ストリームが取得できていた場合はアイコンを設定する
             if (img != null) {
                 // NotifyIconにさっきのアイコンを貼る
-                this.m_notifyIcon.Icon = new Icon(img);
+                // The Icon keeps its own copy of the data, so the stream and the icon it replaces
+                // are released.
+                Icon previous = this.m_notifyIcon.Icon;
+                using (img) this.m_notifyIcon.Icon = new Icon(img);
+                if (previous != null) previous.Dispose();
             }
 
             // タスクトレイアイコンの右クリックで表示される説明文字列
@@ -353,7 +357,7 @@ namespace ZennoTo
         public void ShowBalloon()
         {
             // バルーン通知
-            this.m_notifyIcon.ShowBalloonTip(0);
+            this.m_notifyIcon.ShowBalloonTip(this.BalloonTipTimeout);
         }
 
         /// <summary>
@@ -383,7 +387,7 @@ namespace ZennoTo
                 // window is opened instead.
                 if (m_serverConfiguration.ServerInfo.Count <= 0)
                 {
-                    this.CallingMainWindow(-1);
+                    if (this.CallingMainWindow != null) this.CallingMainWindow(-1);
                 }
                 else if ((m_TaskTrayWindow.Visibility == Visibility.Visible) && (m_TaskTrayWindow.Opacity == 1.0))
                 {

@@ -282,23 +282,30 @@ namespace ElneBex
                     // Rotation and append both happen while the mutex is held, so no writer
                     // appends to a file while it is being renamed.
                     m_mutex.WaitOne();
-                    string path;
-                    if (m_rotation)
+                    // The mutex is released even when the file can't be opened or written.
+                    try
                     {
-                        RotateFile(fileBasedName);
-                        path = fileBasedName + @"_0001.log";
+                        string path;
+                        if (m_rotation)
+                        {
+                            RotateFile(fileBasedName);
+                            path = fileBasedName + @"_0001.log";
+                        }
+                        else
+                        {
+                            // Without rotation there is one file per day, for example
+                            // name_20240105.log, and it has no size limit.
+                            path = string.Format(@"{0}_{1}.log", fileBasedName, DateTime.Now.ToString(@"yyyyMMdd"));
+                        }
+                        using (StreamWriter sw = new StreamWriter(path, true, m_encoding))
+                        {
+                            sw.WriteLine(string.Format(@"{0}    {1}", DateTime.Now.ToString(@"yyyy/MM/dd HH:mm:ss.fff"), message));
+                        }
                     }
-                    else
+                    finally
                     {
-                        // Without rotation there is one file per day, for example
-                        // name_20240105.log, and it has no size limit.
-                        path = string.Format(@"{0}_{1}.log", fileBasedName, DateTime.Now.ToString(@"yyyyMMdd"));
+                        m_mutex.ReleaseMutex();
                     }
-                    using (StreamWriter sw = new StreamWriter(path, true, m_encoding))
-                    {
-                        sw.WriteLine(string.Format(@"{0}    {1}", DateTime.Now.ToString(@"yyyy/MM/dd HH:mm:ss.fff"), message));
-                    }
-                    m_mutex.ReleaseMutex();
                 }
             }
             catch
@@ -323,21 +330,27 @@ namespace ElneBex
                     }
                     string fileBasedName = Path.Combine(m_directory, m_fileBasedName);
                     m_mutex.WaitOne();
-                    string path;
-                    if (m_rotation)
+                    try
                     {
-                        RotateFile(fileBasedName);
-                        path = fileBasedName + @"_0001.log";
+                        string path;
+                        if (m_rotation)
+                        {
+                            RotateFile(fileBasedName);
+                            path = fileBasedName + @"_0001.log";
+                        }
+                        else
+                        {
+                            path = string.Format(@"{0}_{1}.log", fileBasedName, DateTime.Now.ToString(@"yyyyMMdd"));
+                        }
+                        using (StreamWriter sw = new StreamWriter(path, true, m_encoding))
+                        {
+                            sw.WriteLine(string.Format(@"{0}    {1} ({2})", DateTime.Now.ToString(@"yyyy/MM/dd HH:mm:ss.fff"), message, method));
+                        }
                     }
-                    else
+                    finally
                     {
-                        path = string.Format(@"{0}_{1}.log", fileBasedName, DateTime.Now.ToString(@"yyyyMMdd"));
+                        m_mutex.ReleaseMutex();
                     }
-                    using (StreamWriter sw = new StreamWriter(path, true, m_encoding))
-                    {
-                        sw.WriteLine(string.Format(@"{0}    {1} ({2})", DateTime.Now.ToString(@"yyyy/MM/dd HH:mm:ss.fff"), message, method));
-                    }
-                    m_mutex.ReleaseMutex();
                 }
             }
             catch

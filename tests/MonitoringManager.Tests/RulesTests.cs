@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using ElneBex;
 using Xunit;
 using ZennoTo.MonitoringManager.Actions;
@@ -82,6 +83,39 @@ namespace ZennoTo.MonitoringManager.Tests
                 Assert.Contains("error", text);
                 Assert.DoesNotContain("info", text);
             }
+        }
+
+        [Fact]
+        public void Log_ReleasesItsMutex_WhenTheFileCannotBeWritten()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                Log log = NewLog(folder, string.Empty);
+                // A folder holds the log file's name, so opening the file throws.
+                Directory.CreateDirectory(Path.Combine(folder.Path, "test_0001.log"));
+                string mutexName = "mmtest_log_" + Path.GetFileName(folder.Path);
+
+                log.Write(LogLevel.ALWAYS, "lost");
+                Assert.True(IsFreeForAnotherThread(mutexName));
+                log.Write(LogLevel.ALWAYS, "lost", "RulesTests::Log");
+                Assert.True(IsFreeForAnotherThread(mutexName));
+            }
+        }
+
+        private static bool IsFreeForAnotherThread(string mutexName)
+        {
+            bool free = false;
+            Thread other = new Thread(() =>
+            {
+                using (Mutex mutex = new Mutex(false, mutexName))
+                {
+                    free = mutex.WaitOne(0);
+                    if (free) mutex.ReleaseMutex();
+                }
+            });
+            other.Start();
+            other.Join();
+            return free;
         }
 
         [Fact]
