@@ -3001,12 +3001,16 @@ namespace ZennoTo.MonitoringManager
     private void ClearAllActionResult()
     {
       App.g_log.Write(2, "Start ClearAllActionResult", "MainWindow::ClearAllActionResult");
-      // The server list's SyncRoot is held while all servers' result lists are cleared.
+      // The server list's SyncRoot is held while all servers' result lists are cleared, each
+      // under its own SyncRoot, the lock the result writers take.
       lock (((ICollection)m_serverConfiguration.ServerInfo).SyncRoot)
       {
         foreach (MMTargetServer server in m_serverConfiguration.ServerInfo.Values)
         {
-          server.ActionResultList.Clear();
+          lock (server.ActionResultList.SyncRoot)
+          {
+            server.ActionResultList.Clear();
+          }
         }
       }
     }

@@ -110,8 +110,12 @@ namespace ZennoTo.MonitoringManager
 
             // WatchdogResultを読み込んでみる
             WatchdogResult watchResult = new WatchdogResult();
-            // FolderPath is not set here, so WatchdogResult reads from its own default folder.
-            // This can differ from the configured result folder used by ReadWatchdogResultFile.
+            // The folder StartFileChecker watches: WatchdogResult's default folder, or the "result"
+            // folder of an existing server configuration folder.
+            if (Directory.Exists(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder))
+            {
+                watchResult.FolderPath = Path.Combine(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder, "result");
+            }
             WatchdogResultGeneral watchResultGeneral = watchResult.ReadResult();
             if (watchResultGeneral == null)
             {
@@ -880,14 +884,14 @@ namespace ZennoTo.MonitoringManager
             try
             {
                 // A new controller is created for each call instead of using the public
-                // ServiceController field. Exceptions are swallowed, so callers get no signal of
-                // failure.
+                // ServiceController field. A failure is logged; the caller reads the service's
+                // status afterwards.
                 WatchdogServiceController ctrl = new WatchdogServiceController();
                 ctrl.Start();
             }
-            catch
+            catch (Exception ex)
             {
-
+                App.g_log.Write(LogLevel.ALWAYS, "<Error> Starting the watchdog service failed. " + ex.Message, "ManagerMain::StartWatchdogService");
             }
         }
 
@@ -898,14 +902,13 @@ namespace ZennoTo.MonitoringManager
         {
             try
             {
-                // As with start, errors are swallowed and the caller cannot tell whether the
-                // service stopped.
+                // As with start, a failure is logged.
                 WatchdogServiceController ctrl = new WatchdogServiceController();
                 ctrl.Stop();
             }
-            catch
+            catch (Exception ex)
             {
-
+                App.g_log.Write(LogLevel.ALWAYS, "<Error> Stopping the watchdog service failed. " + ex.Message, "ManagerMain::StopWatchdogService");
             }
         }
     }

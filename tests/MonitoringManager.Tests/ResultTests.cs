@@ -115,6 +115,15 @@ namespace ZennoTo.MonitoringManager.Tests
             Assert.Equal(ManagerGlobal.ACTION_STATUS_SUCCESS, normal.Status);
             Assert.Equal("2026/01/01 00:03:00", normal.LastUpdate);
 
+            ArrayList notices = new ArrayList { Result("mail2", ActionResultType.NotificationOnly, "newer", 5), Result("mail1", ActionResultType.NotificationOnly, "older", 2), Result("web1", ActionResultType.Failure, "slow", 9) };
+            ManagerGlobal.AlertStatus notice = ManagerGlobal.GetAlertStatus(notices);
+            Assert.Equal(ManagerGlobal.ACTION_STATUS_NOTIFICATION_ONLY, notice.Status);
+            Assert.Equal("mail2", notice.ActionName);
+            Assert.Equal("newer", notice.DetailStatus);
+
+            ArrayList twoSuccesses = new ArrayList { Result("ping1", ActionResultType.Success, "ok", 5), Result("web1", ActionResultType.Success, "fine", 1) };
+            Assert.Equal("ping1", ManagerGlobal.GetAlertStatus(twoSuccesses).ActionName);
+
             ManagerGlobal.AlertStatus empty = ManagerGlobal.GetAlertStatus(new ArrayList());
             Assert.Equal(string.Empty, empty.Status);
             Assert.Equal("----/--/-- --:--:--", empty.LastUpdate);

@@ -199,13 +199,14 @@ namespace ZennoTo.MonitoringManager.Global
                 for (int alertIndex = 0; alertIndex < actionResultList.Count; alertIndex++)
                 {
                     ResultGeneral result = (ResultGeneral)actionResultList[alertIndex];
-                    actionName = result.ActionName;
+                    // actionName is taken with the status it names, below.
                     if (result.Response == ActionResultType.Recovery)
                     {
                         //リカバリー実行中を発見
                         if (!isRecoveryAttempt || recentUpdate < result.LastUpdate)
                         {
                             actionStatus = ACTION_STATUS_RECOVERY_DOING;
+                            actionName = result.ActionName;
                             recentUpdate = result.LastUpdate;
                             status = TrimingInformationForRecovery(result.Information);
                             isRecoveryAttempt = true;
@@ -218,10 +219,11 @@ namespace ZennoTo.MonitoringManager.Global
                         if (result.Response == ActionResultType.NotificationOnly)
                         {
                             //通知のみを発見
-                            if (isNotificationOnly = recentUpdate <= result.LastUpdate)
+                            if (recentUpdate <= result.LastUpdate)
                             {
                                 //通知のみが最新
                                 actionStatus = ACTION_STATUS_NOTIFICATION_ONLY;
+                                actionName = result.ActionName;
                                 recentUpdate = result.LastUpdate;
                                 status = result.Information;
                                 isNotificationOnly = true;
@@ -238,6 +240,7 @@ namespace ZennoTo.MonitoringManager.Global
                                 {
                                     //失敗が最新
                                     actionStatus = ACTION_STATUS_FAILURE;
+                                    actionName = result.ActionName;
                                     recentUpdate = result.LastUpdate;
                                     status = result.Information;
                                     isFailure = true;
@@ -254,6 +257,7 @@ namespace ZennoTo.MonitoringManager.Global
                                     {
                                         //復旧完了が最新
                                         actionStatus = ACTION_STATUS_RECOVERY_SUCCESS;
+                                        actionName = result.ActionName;
                                         recentUpdate = result.LastUpdate;
                                         status = TrimingInformationForRecovery(result.Information);
                                     }
@@ -265,6 +269,7 @@ namespace ZennoTo.MonitoringManager.Global
                                     {
                                         //成功が最新
                                         actionStatus = ACTION_STATUS_SUCCESS;
+                                        actionName = result.ActionName;
                                         recentUpdate = result.LastUpdate;
                                         status = result.Information;
                                     }

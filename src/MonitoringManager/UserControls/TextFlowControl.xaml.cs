@@ -159,6 +159,8 @@ namespace ZennoTo.MonitoringManager.UserControls
             // measured the current text.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                // A suspend or a STOP status may have come while this waited in the queue.
+                if (!m_isExecuteFlow || (m_TextFlowStatus != TextFlowStatus.ALERT && m_TextFlowStatus != TextFlowStatus.NORMAL)) return;
                 width1 = this.ActualWidth;
                 width2 = textFlowCharactors.ActualWidth;
                 SetGridColumnWidth(gridColumnLeft, width1);

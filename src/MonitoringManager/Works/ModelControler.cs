@@ -103,8 +103,8 @@ namespace ZennoTo.MonitoringManager.Works
             // Models are built in the SortedList's key order, so layout position i always belongs
             // to Values[i].
             int serverCount = targetServerList.Count;
-            // Returns null when serverCount is 0. It is only indexed inside loops, which then
-            // don't run.
+            // Returns null when serverCount is 0. It is only indexed inside the server and line
+            // loops, which then don't run.
             List<Vector3D> pointerPositionList = GetArrangedVector(serverCount, m_maxServerCountPerCircle);
 
 
@@ -213,10 +213,11 @@ namespace ZennoTo.MonitoringManager.Works
             m_circleList.Clear();
             _3DModelControl circleModel;
             // After the line loop, nowCircleLevel holds the last ring reached. One torus is made
-            // per used ring, named torus1, torus2 and torus3.
+            // per used ring, named torus1, torus2 and torus3; a ring belongs to no server, so its
+            // ID is 0 and an empty list still gets its one ring.
             for (int i = 0; i < nowCircleLevel; i++)
             {
-                circleModel = new _3DModelControl(m_window, string.Format("torus{0}",(i + 1)), targetServerList.Values[i].ServerID);
+                circleModel = new _3DModelControl(m_window, string.Format("torus{0}",(i + 1)), 0);
                 circleModel.Move(0, 0, -0.03);
                 circleModel.ApplyTransform();
                 m_circleList.Add(circleModel);
@@ -249,7 +250,8 @@ namespace ZennoTo.MonitoringManager.Works
         public void AddNewServer(MMTargetServer targetServer, out _2DModelControl serverModel, out _3DModelControl activeConnectionModel, out _3DModelControl passiveConnectionModel)
         {
             //負荷状態取得サーバーが５個以上と場合、それぞれのリング上に貼り付けるモデルのX軸での回転度を異なる値に設定する。
-            int nowCircleCount = GetNowCircleCount(m_serverList.Count, m_maxServerCountPerCircle);
+            // The tilt follows the ring count with the new server, which is added below.
+            int nowCircleCount = GetNowCircleCount(m_serverList.Count + 1, m_maxServerCountPerCircle);
 
             int serverAngelValueX = 0;
             if (nowCircleCount <= 1)
@@ -327,13 +329,13 @@ namespace ZennoTo.MonitoringManager.Works
                 m_connectionList[i * 2].ClearTransform();
                 if (nowCircleLevel > 1) m_connectionList[i * 2].Scale(1, extensibilityScaleZ, 1);
                 m_connectionList[i * 2].Rotate(_3DModelControl.RotateAxisType.z, angles[i]);
-                m_connectionList[i * 2].Move((posList[i].X + adjustPointX) * 1 / 2, (posList[i].Y + adjustPointY) * 1 / 2, 0);
+                m_connectionList[i * 2].Move((posList[i].X + adjustPointX) * 1 / 2, (posList[i].Y + adjustPointY) * 1 / 2, -0.04);
                 m_connectionList[i * 2].ApplyTransform();
 
                 m_connectionList[i * 2 + 1].ClearTransform();
                 if (nowCircleLevel > 1) m_connectionList[i * 2 + 1].Scale(1, extensibilityScaleZ, 1);
                 m_connectionList[i * 2 + 1].Rotate(_3DModelControl.RotateAxisType.z, angles[i]);
-                m_connectionList[i * 2 + 1].Move((posList[i].X - adjustPointX) * 1 / 2, (posList[i].Y - adjustPointY) * 1 / 2, 0);
+                m_connectionList[i * 2 + 1].Move((posList[i].X - adjustPointX) * 1 / 2, (posList[i].Y - adjustPointY) * 1 / 2, -0.04);
                 m_connectionList[i * 2 + 1].ApplyTransform();
             }
         }

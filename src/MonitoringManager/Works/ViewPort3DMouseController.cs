@@ -100,10 +100,8 @@ namespace ZennoTo.MonitoringManager.Works
                 {
                     this.RotateAxisX = -40;
                 }
-                else
-                {
-                    m_targetCameraAngleRotationX.Angle = this.RotateAxisX;
-                }
+                // The clamped value is shown too, so a drag past the limit still reaches it.
+                m_targetCameraAngleRotationX.Angle = this.RotateAxisX;
             }
         }
 
