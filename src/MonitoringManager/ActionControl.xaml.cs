@@ -327,6 +327,9 @@ namespace ZennoTo.MonitoringManager
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded comes again when the control is put back in the tree; the panel built the
+            // first time stays, with its edits.
+            if (this.m_settingUIElement != null) return;
             this.LoadActionAndSettings();
         }
 
@@ -473,8 +476,11 @@ namespace ZennoTo.MonitoringManager
                 // not use slashes.
                 lastUpdate = result.LastUpdate.ToString("yyyy/MM/dd HH:mm:ss");
                 
-                // BorderのAnimation開始
-                StartBorderAnimation(result.Response);
+                // BorderのAnimation開始 (a success flashes only when the caller asks for it)
+                if (needSuccessAnimation || result.Response != ActionResultType.Success)
+                {
+                    StartBorderAnimation(result.Response);
+                }
             }
         
             App.g_log.Write(2,"Update status:" + status + " detail:" + information, "ActionControl::UpdateResultStatus");

@@ -572,7 +572,9 @@ namespace ZennoTo.MonitoringManager
             // SMTPポート
             if (textSMTPPort.textBox.Text != m_noticeSettingData.NotifierMail.SMTPPort.ToString())
             {
-                m_noticeSettingData.NotifierMail.SMTPPort = int.Parse(textSMTPPort.textBox.Text);
+                // CheckInputValue lets the box be empty; an empty port is the protocol default,
+                // as notifier.config's reading gives for a port it can't take.
+                m_noticeSettingData.NotifierMail.SMTPPort = textSMTPPort.textBox.Text.Length <= 0 ? 25 : int.Parse(textSMTPPort.textBox.Text);
                 hasChanged = true;
             }
 
@@ -607,7 +609,7 @@ namespace ZennoTo.MonitoringManager
             // POPポート
             if (textPOPPort.textBox.Text != m_noticeSettingData.NotifierMail.POPPort.ToString()) 
             {
-                m_noticeSettingData.NotifierMail.POPPort= int.Parse(textPOPPort.textBox.Text);
+                m_noticeSettingData.NotifierMail.POPPort= textPOPPort.textBox.Text.Length <= 0 ? 110 : int.Parse(textPOPPort.textBox.Text);
                 hasChanged = true;
             }
 

@@ -338,6 +338,15 @@ namespace ZennoTo.MonitoringManager
                                                             System.Windows.MessageBoxImage.Asterisk);
                             return true;
                         }
+                        // '|' separates the stored fields, so it can't stand in the arguments.
+                        else if (this.textProcessArgs.Text.Contains("|"))
+                        {
+                            System.Windows.MessageBox.Show(string.Format("[{0}]\r\n引数に | は使用できません。", this.ActionSetting.Name),
+                                                            "ZennoTo",
+                                                            System.Windows.MessageBoxButton.OK,
+                                                            System.Windows.MessageBoxImage.Asterisk);
+                            return true;
+                        }
                         else if (!errorChecker.CheckNumeric(numProcessWaitTime.textBox.Text, false))
                         {
                             System.Windows.MessageBox.Show(string.Format("[{0}]\r\nプロセス待機時間が正しくありません。", this.ActionSetting.Name),

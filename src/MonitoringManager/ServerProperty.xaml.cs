@@ -96,7 +96,7 @@ namespace ZennoTo.MonitoringManager
             {
                 // The index is cast straight to TargetServerType, so the combo item order must
                 // follow the enum values. Index 0 never raises the event.
-                if (!m_loading && this.comboServerType.SelectedIndex != 0)
+                if (!m_loading && this.comboServerType.SelectedIndex != 0 && ServerTypeChanged != null)
                 {
                     //設定を読込ている間はスルー.
                     ServerTypeChanged.Invoke((BaseComponents.TargetServerType)this.comboServerType.SelectedIndex);

@@ -68,9 +68,9 @@ namespace ZennoTo.MonitoringManager
         // The trigger is stored as "source|text", so "App|disk full" fills the source with "App"
         // and the text with "disk full".
         recInfo = actionEventlog.RecoveryTriggerInformation.Split('|');
-        // Any other number of parts, including a text that itself held '|', leaves both boxes
-        // empty and the alert box unticked. That is why HasFailedInput rejects '|' in the alert
-        // text.
+        // Any other number of parts, including a source or text that itself held '|', leaves
+        // both boxes empty and the alert box unticked. That is why HasFailedInput rejects '|' in
+        // both.
         if (recInfo.Length == 2)
         {
           this.textSource.Text = recInfo[0];
@@ -258,6 +258,11 @@ namespace ZennoTo.MonitoringManager
         if (textLogString.Text.Contains("|"))
         {
           MessageBox.Show(String.Format("[{0}]\r\nアラートとする文字列に | は使用できません。", m_actionEventlog.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+          return true;
+        }
+        if (textSource.Text.Contains("|"))
+        {
+          MessageBox.Show(String.Format("[{0}]\r\nソースに | は使用できません。", m_actionEventlog.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
           return true;
         }
       }

@@ -162,10 +162,10 @@ namespace ZennoTo.MonitoringManager
 
             int nPort = int.Parse(textPort.textBox.Text);
             // ポート範囲チェック
-            if (nPort < 1 || nPort > 65536)
+            if (nPort < 1 || nPort > 65535)
             {
                 MessageBox.Show(
-                    string.Format("[{0}]\r\nポート番号が正しくありません。\r\n1～65536の数字を入力してください。", m_actionPort.Name),
+                    string.Format("[{0}]\r\nポート番号が正しくありません。\r\n1～65535の数字を入力してください。", m_actionPort.Name),
                     "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }

@@ -115,6 +115,11 @@ namespace ZennoTo.MonitoringManager
                 flgChanged = true;
             }
 
+            if (m_actionProcess.Number != int.Parse(numProcessNumber.textBox.Text))
+            {
+                flgChanged = true;
+            }
+
             // 回復設定は子コントロールで実装しているので、親( このオブジェクト )からは変更出来ない
 
             return flgChanged;

@@ -98,6 +98,7 @@ namespace ZennoTo.MonitoringManager
             if(m_actionWeb.ThresholdCount != int.Parse(textRetry.textBox.Text)){isDifferent = true;}
             if(m_actionWeb.Name != textName.Text.Trim()){isDifferent = true;}
             if(m_actionWeb.URL != textURL.Text.Trim()){isDifferent = true;}
+            if(m_actionWeb.Direction != ((radioButtonPassive.IsChecked == true) ? (ActionDirection.Passive) : (ActionDirection.Active))){isDifferent = true;}
             return isDifferent;
         }
 

@@ -511,9 +511,9 @@ namespace ZennoTo.MonitoringManager.UserControls
                     MessageBox.Show(string.Format("[{0}]\r\n{1}", serverProperty.Name.Trim(), "ポート番号が正しくありません。"), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Information);
                     return null;
                 }
-                if (serverProperty.Port <= 0 || serverProperty.Port > 65536)
+                if (serverProperty.Port <= 0 || serverProperty.Port > 65535)
                 {
-                    MessageBox.Show(string.Format("[{0}]\r\nポート番号が正しくありません。\r\n1～65536の数字を入力してください。", serverProperty.Name.Trim()), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(string.Format("[{0}]\r\nポート番号が正しくありません。\r\n1～65535の数字を入力してください。", serverProperty.Name.Trim()), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Information);
                     return null;
                 }
                 //ポート番号が以前と違った場合警告する
