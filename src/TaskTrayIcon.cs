@@ -9,7 +9,7 @@ using ZennoTo.MonitoringManager;
 using ZennoTo.MonitoringManager.TaskTray;
 using ZennoTo.BaseComponents;
 using ZennoTo.MonitoringManager.Configuration;
-using LOG_LEVEL = ElneBex.LogLevel;
+using ElneBex;
 
 namespace ZennoTo
 {
@@ -256,7 +256,7 @@ namespace ZennoTo
             // 本アプリケーションの終了
             try
             {
-                App.g_log.Write((int)LOG_LEVEL.ERROR, string.Format("Exit menu clicked.", "TaskTrayIcon:exitItem_Click"));
+                App.g_log.Write(LogLevel.ERROR, string.Format("Exit menu clicked.", "TaskTrayIcon:exitItem_Click"));
                 // タスクトレイウィンドウを閉じる
                 if (m_TaskTrayWindow != null)
                 {
@@ -270,7 +270,7 @@ namespace ZennoTo
             }
             catch (Exception ex)
             {
-                App.g_log.Write((int)LOG_LEVEL.ERROR, ex.Message, "TaskTrayIcon:exitItem_Click");
+                App.g_log.Write(LogLevel.ERROR, ex.Message, "TaskTrayIcon:exitItem_Click");
                 // Exit is still attempted when closing the tray window throws, so choosing the
                 // menu item ends the application unless ExitApplication itself fails.
                 App.g_ManagerMain.ExitApplication();
@@ -283,7 +283,7 @@ namespace ZennoTo
         /// <param name="status"></param>
         public void ChangeTaskTrayStatus(TaskTrayStatus status)
         {
-            App.g_log.Write((int)LOG_LEVEL.TRACE, "[TaskTray] Start ChangeTaskTrayStatus. status:" + status.ToString(), "TaskTrayIcon::ChangeTaskTrayStatus");
+            App.g_log.Write(LogLevel.DEBUG, "[TaskTray] Start ChangeTaskTrayStatus. status:" + status.ToString(), "TaskTrayIcon::ChangeTaskTrayStatus");
             // ステータス変更をフィールドに反映する
             this.m_TaskTrayStatus = status;
             // 画像のストリーム
@@ -433,7 +433,7 @@ namespace ZennoTo
             }
             catch (Exception ex)
             {
-                App.g_log.Write((int)LOG_LEVEL.ERROR, ex.ToString(), "TaskTrayIcon::TryShowTaskTrayWindowFromOtherThread");
+                App.g_log.Write(LogLevel.ERROR, ex.ToString(), "TaskTrayIcon::TryShowTaskTrayWindowFromOtherThread");
             }
         }
 
@@ -455,7 +455,7 @@ namespace ZennoTo
         {
             try
             {
-                App.g_log.Write((int)LOG_LEVEL.TRACE, "[TaskTray] Start showing tasktray's window.", "TaskTrayIcon::TryShowTaskTrayWindow");
+                App.g_log.Write(LogLevel.DEBUG, "[TaskTray] Start showing tasktray's window.", "TaskTrayIcon::TryShowTaskTrayWindow");
                 // Service state and the server list are refreshed on every call, even when
                 // needShow is false, so the window data stays current without showing it.
                 if (this.m_TaskTrayWindow != null){
@@ -493,7 +493,7 @@ namespace ZennoTo
             }
             catch (Exception ex)
             {
-                App.g_log.Write((int)LOG_LEVEL.ERROR, ex.ToString(), "TaskTrayIcon::TryShowTaskTrayWindow");
+                App.g_log.Write(LogLevel.ERROR, ex.ToString(), "TaskTrayIcon::TryShowTaskTrayWindow");
             }
         }
         

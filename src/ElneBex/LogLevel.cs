@@ -3,8 +3,7 @@ namespace ElneBex
     #region LogLevel
     /// <summary>
     /// Levels for Log.Write, on the scale Log.ReadConfig documents. A message is written when the
-    /// configured level is at least the message's level. The other spellings the callers use
-    /// (LOG_LEVEL, MessageStatus, Setting.LogLevel, Log.Level) point at this class.
+    /// configured level is at least the message's level.
     /// </summary>
     public static class LogLevel
     {
@@ -17,12 +16,6 @@ namespace ElneBex
 
         /// <summary> Written at every configured level but NONE. </summary>
         public const int ALWAYS = FATAL;
-        public const int Error = ERROR;
-        public const int Normal = INFO;
-        public const int Notice = DEBUG;
-        public const int Debug = DEBUG;
-        public const int TRACE = DEBUG;
-        public const int Trace = DEBUG;
     }
     #endregion
 }

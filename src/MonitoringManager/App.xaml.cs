@@ -79,7 +79,7 @@ namespace ZennoTo.MonitoringManager
 					fileName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "mmanager_log.conf");
 					if (File.Exists(fileName)) g_log.ReadConfig(fileName);
 
-					g_log.Write((int)LogLevel.ALWAYS, "ZennoTo:Manager application start.", "App::Application_Startup");
+					g_log.Write(LogLevel.ALWAYS, "ZennoTo:Manager application start.", "App::Application_Startup");
 					g_log.WriteVersion();
 
 					// 監視開始
@@ -87,7 +87,7 @@ namespace ZennoTo.MonitoringManager
 				}
 				else
 				{
-					g_log.Write((int)LogLevel.ALWAYS, String.Format("Manager application is already running." , "App::Application_Startup"));
+					g_log.Write(LogLevel.ALWAYS, String.Format("Manager application is already running." , "App::Application_Startup"));
 
 					MessageBox.Show(@"ZennoTo 監視マネージャーは既に起動しています。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Information);
 					Environment.Exit(0);
@@ -114,7 +114,7 @@ namespace ZennoTo.MonitoringManager
 
 			// write to trace file
 			if (ex != null) strMsg = ex.ToString();
-			g_log.Write((int)LogLevel.ALWAYS, String.Format("<Error> Manager application forced exit.:{0}", strMsg) , "App::CurrentDomain_UnhandledException");
+			g_log.Write(LogLevel.ALWAYS, String.Format("<Error> Manager application forced exit.:{0}", strMsg) , "App::CurrentDomain_UnhandledException");
 
 			Shutdown();
 		}
@@ -127,14 +127,14 @@ namespace ZennoTo.MonitoringManager
 			MessageBox.Show(String.Format("{0}\r\n\r\n{1}", "プログラムを終了します。", e.Exception.Message), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
 			// write to trace file
-			g_log.Write((int)LogLevel.ALWAYS, String.Format("<Error> Manager application forced exit.:{0}", e.Exception.Message) , "App::Application_DispatcherUnhandledException");
+			g_log.Write(LogLevel.ALWAYS, String.Format("<Error> Manager application forced exit.:{0}", e.Exception.Message) , "App::Application_DispatcherUnhandledException");
 
 			Shutdown();
 		}
 
 		private void Application_Exit(object sender, ExitEventArgs e)
 		{
-			g_log.Write((int)LogLevel.ALWAYS, String.Format("ZennoTo:Manager application exit.", "App:Application_Exit"));
+			g_log.Write(LogLevel.ALWAYS, String.Format("ZennoTo:Manager application exit.", "App:Application_Exit"));
 
 			// Releasing ownership lets a later launch pass the WaitOne check.
 			if (g_mutex != null) g_mutex.ReleaseMutex();

@@ -73,7 +73,7 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         public void StartMonitoringManager()
         {
-            App.g_log.Write(LogLevel.Normal, "Start initializing manager.", "ManagerMain::StartMonitoringManager");
+            App.g_log.Write(LogLevel.INFO, "Start initializing manager.", "ManagerMain::StartMonitoringManager");
 
             // manager.dfn(提督から現在のサーバー情報)の読み込み
             LoadManagerInformation();
@@ -119,19 +119,19 @@ namespace ZennoTo.MonitoringManager
             WatchdogResultGeneral watchResultGeneral = watchResult.ReadResult();
             if (watchResultGeneral == null)
             {
-                App.g_log.Write(LogLevel.Normal, "WatchdogResult was not found.", "ManagerMain::StartMonitoringManager");
+                App.g_log.Write(LogLevel.INFO, "WatchdogResult was not found.", "ManagerMain::StartMonitoringManager");
                 // Returning here skips only the closing log line. The window, tray icon and file
                 // watching are already set up.
                 return;
             }
             else
             {
-                App.g_log.Write(LogLevel.Normal, "WatchdogResult was found. Status:" + watchResultGeneral.Status, "ManagerMain::StartMonitoringManager");
+                App.g_log.Write(LogLevel.INFO, "WatchdogResult was found. Status:" + watchResultGeneral.Status, "ManagerMain::StartMonitoringManager");
                 m_MainWindow.WatchDogResultChanged(watchResultGeneral, false);
             }
 
 
-            App.g_log.Write(LogLevel.Normal, "Exit initializing manager.", "ManagerMain::StartMonitoringManager");
+            App.g_log.Write(LogLevel.INFO, "Exit initializing manager.", "ManagerMain::StartMonitoringManager");
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         private void ShowMainWindow(Int32 serverID)
         {
-            App.g_log.Write(LogLevel.Normal, "The demand to display the window was received. Loaded:" + m_MainWindow.IsLoaded + " Visible:" + m_MainWindow.IsVisible, "ManagerMain::ShowMainWindow");
+            App.g_log.Write(LogLevel.INFO, "The demand to display the window was received. Loaded:" + m_MainWindow.IsLoaded + " Visible:" + m_MainWindow.IsVisible, "ManagerMain::ShowMainWindow");
 
             try
             {
@@ -188,7 +188,7 @@ namespace ZennoTo.MonitoringManager
                             Int32 height = 0;
                             foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
                             {
-                                App.g_log.Write(LogLevel.Normal, "Window :: device:" + screen.DeviceName + " width:" + width + " height:" + height, "ManagerMain::ShowMainWindow");
+                                App.g_log.Write(LogLevel.INFO, "Window :: device:" + screen.DeviceName + " width:" + width + " height:" + height, "ManagerMain::ShowMainWindow");
                                 width += screen.WorkingArea.Width;
                                 height += screen.WorkingArea.Height;
                             }
@@ -204,13 +204,13 @@ namespace ZennoTo.MonitoringManager
                         if (isNeedToSetCenter == true)
                         {
                             // デフォルトの場合
-                            App.g_log.Write(LogLevel.Normal, "main window startup = WindowStartupLocation.CenterScreen.", "ManagerMain::StartMonitoringManager");
+                            App.g_log.Write(LogLevel.INFO, "main window startup = WindowStartupLocation.CenterScreen.", "ManagerMain::StartMonitoringManager");
                             m_MainWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         }
                         else
                         {
                             // 変更されて実寸サイズが保存されている場合
-                            App.g_log.Write(LogLevel.Notice, "main window startup = WindowStartupLocation.Manual.", "ManagerMain::StartMonitoringManager");
+                            App.g_log.Write(LogLevel.DEBUG, "main window startup = WindowStartupLocation.Manual.", "ManagerMain::StartMonitoringManager");
                             m_MainWindow.Height = m_managerConfiguration.ManagerData.ManagerPosition.Height;
                             m_MainWindow.Width = m_managerConfiguration.ManagerData.ManagerPosition.Width;
                             m_MainWindow.Top = m_managerConfiguration.ManagerData.ManagerPosition.Top;
@@ -233,7 +233,7 @@ namespace ZennoTo.MonitoringManager
                 // Failures are reported to the user here instead of propagating out of the tray
                 // event.
                 MessageBox.Show("メイン画面が表示できません。\r\n" + ex.Message, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                App.g_log.Write(LogLevel.Normal, "<Error> ShowMainWindow failed." + ex.Message, "ManagerMain::ShowMainWindow");
+                App.g_log.Write(LogLevel.INFO, "<Error> ShowMainWindow failed." + ex.Message, "ManagerMain::ShowMainWindow");
             }
         }
         /// <summary>
@@ -241,7 +241,7 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         public void StartFileChecker()
         {
-            App.g_log.Write(LogLevel.Normal, "Initialize watching result-file.", "ManagerMain::StartFileChecker");
+            App.g_log.Write(LogLevel.INFO, "Initialize watching result-file.", "ManagerMain::StartFileChecker");
 
             try
             {
@@ -254,7 +254,7 @@ namespace ZennoTo.MonitoringManager
                     // An existing server configuration folder overrides the CommonApplicationData
                     // default. GetCustomDllList applies the same rule.
                     globalResultDir = Path.Combine(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder, "result");
-                    App.g_log.Write(LogLevel.Normal, "folder:" + globalResultDir, "ManagerMain::StartFileChecker");
+                    App.g_log.Write(LogLevel.INFO, "folder:" + globalResultDir, "ManagerMain::StartFileChecker");
 
                 }
                 // The checker is built even when the chosen directory does not exist. Any failure
@@ -265,13 +265,13 @@ namespace ZennoTo.MonitoringManager
                 // Starting the checker also clears any earlier suspension.
                 m_watchActionResult = true;
                 m_fileChecker.StartWatching();
-                App.g_log.Write(LogLevel.Normal, "Start watching result-file.", "ManagerMain::StartFileChecker");
+                App.g_log.Write(LogLevel.INFO, "Start watching result-file.", "ManagerMain::StartFileChecker");
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show("結果ファイルの監視が開始できませんでした。\r\n監視マネージャーを再起動してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                App.g_log.Write(LogLevel.Normal, "<Error> watching result-file was failed." + ex.Message, "ManagerMain::StartFileChecker");
+                App.g_log.Write(LogLevel.INFO, "<Error> watching result-file was failed." + ex.Message, "ManagerMain::StartFileChecker");
             }
         }
 
@@ -280,7 +280,7 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         public void SuspendFileChecker()
         {
-            App.g_log.Write(LogLevel.Normal, "Suspend watching result-file.", "ManagerMain::SuspendFileChecker");
+            App.g_log.Write(LogLevel.INFO, "Suspend watching result-file.", "ManagerMain::SuspendFileChecker");
             m_watchActionResult = false;
         }
 
@@ -289,7 +289,7 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         public void ResumeFileChecker()
         {
-            App.g_log.Write(LogLevel.Normal, "Resume watching result-file.", "ManagerMain::ResumeFileChecker");
+            App.g_log.Write(LogLevel.INFO, "Resume watching result-file.", "ManagerMain::ResumeFileChecker");
             m_watchActionResult = true;
         }
 
@@ -307,7 +307,7 @@ namespace ZennoTo.MonitoringManager
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, "<Error> ManagerConfiguration failed loading." + ex.Message, "ManagerMain::LoadManagerInformation");
+                App.g_log.Write(LogLevel.INFO, "<Error> ManagerConfiguration failed loading." + ex.Message, "ManagerMain::LoadManagerInformation");
                 MessageBox.Show("管理マネージャー情報の取得に失敗しました。初期状態で起動します。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 // On failure a fresh instance replaces the partly read one, so the application
                 // continues with default settings.
@@ -328,14 +328,14 @@ namespace ZennoTo.MonitoringManager
                 if (Directory.Exists(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder))
                 {
                     m_serverConfiguration.FolderPath = m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder;
-                    App.g_log.Write(LogLevel.Normal, "Server information folder:" + m_serverConfiguration.FolderPath, "ManagerMain::LoadServerInformation");
+                    App.g_log.Write(LogLevel.INFO, "Server information folder:" + m_serverConfiguration.FolderPath, "ManagerMain::LoadServerInformation");
                 }
 
                 m_serverConfiguration.ReadSettings();
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, "<Error> MMServerConfiguration failed loading." + ex.Message, "ManagerMain::LoadServerInformation");
+                App.g_log.Write(LogLevel.INFO, "<Error> MMServerConfiguration failed loading." + ex.Message, "ManagerMain::LoadServerInformation");
                 MessageBox.Show("サーバー情報の取得に失敗しました。初期状態で起動します。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 // Any partly read server data is discarded in favour of an empty default
                 // configuration.
@@ -361,7 +361,7 @@ namespace ZennoTo.MonitoringManager
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, "<Error> MMNotifierConfiguration failed loading." + ex.Message, "ManagerMain::LoadNotifierInformation");
+                App.g_log.Write(LogLevel.INFO, "<Error> MMNotifierConfiguration failed loading." + ex.Message, "ManagerMain::LoadNotifierInformation");
                 MessageBox.Show("通知設定の取得に失敗しました。初期状態で起動します。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 // Any partly read notifier data is discarded in favour of a default configuration.
                 m_notifierConfiguration = new MMNotifierConfiguration(ref App.g_log);
@@ -374,7 +374,7 @@ namespace ZennoTo.MonitoringManager
 
         private void ResultFileChanged(Object sender, FileCheckerEventArgs e)
         {
-            App.g_log.Write(LogLevel.Notice, String.Format("Start analyzing result:{0}", e.ChangedFilePath), "ManagerMain::ResultFileChanged");
+            App.g_log.Write(LogLevel.DEBUG, String.Format("Start analyzing result:{0}", e.ChangedFilePath), "ManagerMain::ResultFileChanged");
 
             // 異なるThreadでFileSystemWatcherがFileChangedを検知する瞬間に、使用者が書き込みを行っている場合がある。
             // そのためファイルをオープンしようとしても失敗する。何度かファイルを開くことを試みる。
@@ -396,30 +396,30 @@ namespace ZennoTo.MonitoringManager
                 if (watchResultGeneral == null)
                 {
                     System.Threading.Thread.Sleep(20);
-                    App.g_log.Write(LogLevel.Normal, "retry watchdog result reading (1)", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "retry watchdog result reading (1)", "ManagerMain::ResultFileChanged");
                     watchResultGeneral = ReadWatchdogResultFile(e.ChangedFilePath);
                 }
                 if (watchResultGeneral == null)
                 {
                     System.Threading.Thread.Sleep(20);
-                    App.g_log.Write(LogLevel.Normal, "retry watchdog result reading (2)", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "retry watchdog result reading (2)", "ManagerMain::ResultFileChanged");
                     watchResultGeneral = ReadWatchdogResultFile(e.ChangedFilePath);
                 }
                 if (watchResultGeneral == null)
                 {
                     System.Threading.Thread.Sleep(20);
-                    App.g_log.Write(LogLevel.Normal, "retry watchdog result reading (3)", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "retry watchdog result reading (3)", "ManagerMain::ResultFileChanged");
                     watchResultGeneral = ReadWatchdogResultFile(e.ChangedFilePath);
                 }
                 if (watchResultGeneral == null)
                 {
-                    App.g_log.Write(LogLevel.Normal, String.Format("watchdog result reading failed.({0})", e.ChangedFilePath), "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, String.Format("watchdog result reading failed.({0})", e.ChangedFilePath), "ManagerMain::ResultFileChanged");
                     return;
                 }
                 // resultファイルを読まれたかどうか
                 if (watchResultGeneral.LastUpdate == m_lastReadedWatchdogResultLastupdate)
                 {
-                    App.g_log.Write(LogLevel.Notice, "Skip watch result reading. Same file, same update time.", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.DEBUG, "Skip watch result reading. Same file, same update time.", "ManagerMain::ResultFileChanged");
                     return;
                 }
                 m_lastReadedWatchdogResultLastupdate = watchResultGeneral.LastUpdate;
@@ -443,31 +443,31 @@ namespace ZennoTo.MonitoringManager
                 if (actionResultGeneral == null)
                 {
                     System.Threading.Thread.Sleep(20);
-                    App.g_log.Write(LogLevel.Normal, "retry result reading (1)", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "retry result reading (1)", "ManagerMain::ResultFileChanged");
                     actionResultGeneral = ReadResultFile(e.ChangedFilePath);
                 }
                 if (actionResultGeneral == null)
                 {
                     System.Threading.Thread.Sleep(20);
-                    App.g_log.Write(LogLevel.Normal, "retry result reading (2)", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "retry result reading (2)", "ManagerMain::ResultFileChanged");
                     actionResultGeneral = ReadResultFile(e.ChangedFilePath);
                 }
                 if (actionResultGeneral == null)
                 {
                     System.Threading.Thread.Sleep(20);
-                    App.g_log.Write(LogLevel.Normal, "retry result reading (3)", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "retry result reading (3)", "ManagerMain::ResultFileChanged");
                     actionResultGeneral = ReadResultFile(e.ChangedFilePath);
                 }
                 if (actionResultGeneral == null)
                 {
-                    App.g_log.Write(LogLevel.Normal, "result reading failed.", "ManagerMain::ResultFileChanged");
+                    App.g_log.Write(LogLevel.INFO, "result reading failed.", "ManagerMain::ResultFileChanged");
                     return;
                 }
                 // 同じファイルで最終更新が昔の場合
                 if (m_lastReadedActionResultLastUpdate == actionResultGeneral.LastUpdate &&
                     m_lastReadedActionResultFilePath == e.ChangedFilePath)
                 {   // && 以降 監視todir対策
-                    App.g_log.Write(LogLevel.Notice, String.Format("Skip action result reading. Same file, same update time. name:{0} result:{1} lastupdate:{2}",
+                    App.g_log.Write(LogLevel.DEBUG, String.Format("Skip action result reading. Same file, same update time. name:{0} result:{1} lastupdate:{2}",
                         actionResultGeneral.ActionName, actionResultGeneral.Response.ToString(), actionResultGeneral.LastUpdate.ToString("yyyy/MM/dd HH:mm:ss.fff")), "ManagerMain::ResultFileChanged");
                     return;
                 }
@@ -482,7 +482,7 @@ namespace ZennoTo.MonitoringManager
                 {
                     return;
                 }
-                App.g_log.Write(LogLevel.Normal, String.Format("Start action result drawing. name:{0} result:{1} lastupdate:{2}",
+                App.g_log.Write(LogLevel.INFO, String.Format("Start action result drawing. name:{0} result:{1} lastupdate:{2}",
                     actionResultGeneral.ActionName, actionResultGeneral.Response.ToString(), actionResultGeneral.LastUpdate.ToString("yyyy/MM/dd HH:mm:ss.fff")), "ManagerMain::ResultFileChanged");
 
                 // resultにアクションタイプを設定する
@@ -505,7 +505,7 @@ namespace ZennoTo.MonitoringManager
 
             }
 
-            App.g_log.Write(LogLevel.Notice, "Exit analyzing.", "ManagerMain::ResultFileChanged");
+            App.g_log.Write(LogLevel.DEBUG, "Exit analyzing.", "ManagerMain::ResultFileChanged");
         }
         /// <summary>
         /// ResultFileChangedイベント内で行うwatchdog.resultの読み込みと整形
@@ -521,7 +521,7 @@ namespace ZennoTo.MonitoringManager
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, String.Format("<Error> {0}", ex.Message), "ManagerMain::ReadWatchdogResultFile");
+                App.g_log.Write(LogLevel.INFO, String.Format("<Error> {0}", ex.Message), "ManagerMain::ReadWatchdogResultFile");
                 return null;
             }
         }
@@ -539,7 +539,7 @@ namespace ZennoTo.MonitoringManager
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, String.Format("<Error> {0}", ex.Message), "ManagerMain::ReadResultFile");
+                App.g_log.Write(LogLevel.INFO, String.Format("<Error> {0}", ex.Message), "ManagerMain::ReadResultFile");
                 return null;
             }
         }
@@ -595,7 +595,7 @@ namespace ZennoTo.MonitoringManager
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, String.Format("<Error> result validation failed. Return:False {0}", ex.Message), "MainWindow::CheckResultValidation");
+                App.g_log.Write(LogLevel.INFO, String.Format("<Error> result validation failed. Return:False {0}", ex.Message), "MainWindow::CheckResultValidation");
                 // Any exception during validation counts as invalid, so the result is silently
                 // skipped.
                 return false;
@@ -625,7 +625,7 @@ namespace ZennoTo.MonitoringManager
                 }
             }
             // This logs the action type whether or not a matching action was found.
-            App.g_log.Write(LogLevel.Notice, "Received type of result is " + result.ActionType.ToString() + ".", "ManagerMain::GetActionTypeFromResult");
+            App.g_log.Write(LogLevel.DEBUG, "Received type of result is " + result.ActionType.ToString() + ".", "ManagerMain::GetActionTypeFromResult");
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         public List<String> GetCustomDllList(CutomDLLType type)
         {
-            App.g_log.Write(LogLevel.Notice, "Start GetCustomDllList. type=" + type.ToString(), "ManagerMain::GetCustomDllList");
+            App.g_log.Write(LogLevel.DEBUG, "Start GetCustomDllList. type=" + type.ToString(), "ManagerMain::GetCustomDllList");
 
             List<String> dllList = new List<string>();
 
@@ -741,7 +741,7 @@ namespace ZennoTo.MonitoringManager
                     dirPath = m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder;
                 }
 
-                App.g_log.Write(LogLevel.Notice, "Dir:" + dirPath, "ManagerMain::GetCustomDllList");
+                App.g_log.Write(LogLevel.DEBUG, "Dir:" + dirPath, "ManagerMain::GetCustomDllList");
 
                 // Any type other than Action maps to the "recovery" subfolder.
                 if (type == CutomDLLType.Action)
@@ -761,13 +761,13 @@ namespace ZennoTo.MonitoringManager
                     foreach (String dll in dlls)
                     {
                         dllList.Add(Path.GetFileName(dll));
-                        App.g_log.Write(LogLevel.Notice, "Dll : " + Path.GetFileName(dll), "ManagerMain::GetCustomDllList");
+                        App.g_log.Write(LogLevel.DEBUG, "Dll : " + Path.GetFileName(dll), "ManagerMain::GetCustomDllList");
                     }
                 }
             }
             catch (Exception ex)
             {
-                App.g_log.Write(LogLevel.Normal, String.Format("<Error> Searching dll failed. type:{0} {1}", type.ToString(), ex.Message), "ManagerMain:GetCustomDllList");
+                App.g_log.Write(LogLevel.INFO, String.Format("<Error> Searching dll failed. type:{0} {1}", type.ToString(), ex.Message), "ManagerMain:GetCustomDllList");
             }
             return dllList;
         }
@@ -776,7 +776,7 @@ namespace ZennoTo.MonitoringManager
             //落ちても終了できるtry設定
             try
             {
-                App.g_log.Write(LogLevel.Normal, String.Format("Exit application start."), "ManagerMain:ExitApplication");
+                App.g_log.Write(LogLevel.INFO, String.Format("Exit application start."), "ManagerMain:ExitApplication");
 
                 if (m_MainWindow != null)
                 {
@@ -798,7 +798,7 @@ namespace ZennoTo.MonitoringManager
                     App.g_mutex.ReleaseMutex();
                 }
 
-                App.g_log.Write(LogLevel.Normal, String.Format("ZennoTo:Manager application exit."), "App:Application_Exit");
+                App.g_log.Write(LogLevel.INFO, String.Format("ZennoTo:Manager application exit."), "App:Application_Exit");
 
                 // Both paths exit with code 0, so the process always terminates here even if
                 // cleanup throws.

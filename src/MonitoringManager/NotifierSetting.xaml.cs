@@ -11,7 +11,7 @@ using System.ServiceProcess;
 using ZennoTo.MonitoringManager.Configuration;
 using ZennoTo.MonitoringManager.Works;
 using ZennoTo.Interop;
-using MessageStatus = ElneBex.LogLevel;
+using ElneBex;
 
 namespace ZennoTo.MonitoringManager
 {
@@ -126,7 +126,7 @@ namespace ZennoTo.MonitoringManager
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            App.g_log.Write((int)MessageStatus.Trace, "Start NotifierSetting loaded event.", "NotifierSetting::UserControl_Loaded");
+            App.g_log.Write(LogLevel.DEBUG, "Start NotifierSetting loaded event.", "NotifierSetting::UserControl_Loaded");
 
             InitializeRowHeight();
             // Loaded can fire more than once, so the container is emptied before the saved
@@ -135,14 +135,14 @@ namespace ZennoTo.MonitoringManager
             LoadNotifierSetting();
             LoadServiceStatus();
 
-            App.g_log.Write((int)MessageStatus.Trace,"Exit NotifierSetting loaded event.", "NotifierSetting::UserControl_Loaded");
+            App.g_log.Write(LogLevel.DEBUG,"Exit NotifierSetting loaded event.", "NotifierSetting::UserControl_Loaded");
         }
 
         private void LoadServiceStatus()
         {
             try
             {
-                App.g_log.Write((int)MessageStatus.Trace, "Start LoadServiceStatus.", "NotifierSetting::LoadServiceStatus");
+                App.g_log.Write(LogLevel.DEBUG, "Start LoadServiceStatus.", "NotifierSetting::LoadServiceStatus");
 
                 // Any exception from the status query lands in the catch below, which disables
                 // both buttons.
@@ -171,7 +171,7 @@ namespace ZennoTo.MonitoringManager
                         this.buttonServiceStart.IsEnabled = false;
                     }
 
-                    App.g_log.Write((int)MessageStatus.Debug, "Service status:" + status.ToString(), "NotifierSetting::LoadServiceStatus");
+                    App.g_log.Write(LogLevel.DEBUG, "Service status:" + status.ToString(), "NotifierSetting::LoadServiceStatus");
                 }
                 else
                 {
@@ -185,13 +185,13 @@ namespace ZennoTo.MonitoringManager
                 this.textServiceStatus.Text = "サービスが制御できません。";
                 this.buttonServiceStop.IsEnabled = false;
                 this.buttonServiceStart.IsEnabled = false;
-                App.g_log.Write((int)MessageStatus.Debug, "<Error> Getting service status failed." + ex.Message, "NotifierSetting::LoadServiceStatus"); 
+                App.g_log.Write(LogLevel.DEBUG, "<Error> Getting service status failed." + ex.Message, "NotifierSetting::LoadServiceStatus"); 
             }
         }
 
         private void LoadNotifierSetting()
         {
-            App.g_log.Write((int)MessageStatus.Trace, "Start LoadNotifierSetting.", "NotifierSetting::LoadNotifierSetting"); 
+            App.g_log.Write(LogLevel.DEBUG, "Start LoadNotifierSetting.", "NotifierSetting::LoadNotifierSetting"); 
 
             // The flags reset on every load, so only an OK after this load sets them.
             HasChangedWatchdogService = false;
@@ -357,7 +357,7 @@ namespace ZennoTo.MonitoringManager
             catch (Exception ex)
             {
                 MessageBox.Show("メールアドレスの追加に失敗しました。\r\n" + ex.Message, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                App.g_log.Write((int)MessageStatus.Debug, "<Error> Start watchdog service failed." + ex.Message, "NotifierSetting:AddMailAddressTextBox"); 
+                App.g_log.Write(LogLevel.DEBUG, "<Error> Start watchdog service failed." + ex.Message, "NotifierSetting:AddMailAddressTextBox"); 
             }
         }
 
@@ -379,7 +379,7 @@ namespace ZennoTo.MonitoringManager
                 // exists at a time.
                 if (txtBox.MailAddressInfo.Address.Trim().Length <= 0)
                 {
-                    App.g_log.Write((int)MessageStatus.Debug, "Blank address was found. Adding mail textbox canceled.", "NotifierSetting::buttonAddMail_Click");
+                    App.g_log.Write(LogLevel.DEBUG, "Blank address was found. Adding mail textbox canceled.", "NotifierSetting::buttonAddMail_Click");
                     return;
                 }
             }
@@ -803,7 +803,7 @@ namespace ZennoTo.MonitoringManager
             }
             catch (Exception ex)
             {
-                App.g_log.Write((int)MessageStatus.Debug, string.Format("NotifierSetting Error : {0}", ex.ToString()), "NotifierSetting::buttonBackgroundChange_Click");
+                App.g_log.Write(LogLevel.DEBUG, string.Format("NotifierSetting Error : {0}", ex.ToString()), "NotifierSetting::buttonBackgroundChange_Click");
             }
             finally
             {
@@ -834,7 +834,7 @@ namespace ZennoTo.MonitoringManager
         {
             try
             {
-                App.g_log.Write((int)MessageStatus.Debug, "Start watchdog service.", "NotifierSetting::buttonServiceStart_Click"); 
+                App.g_log.Write(LogLevel.DEBUG, "Start watchdog service.", "NotifierSetting::buttonServiceStart_Click"); 
 
                 // Listeners hear about the request before the service call. ServiceStatusChanged
                 // is raised only once the new state is confirmed.
@@ -859,13 +859,13 @@ namespace ZennoTo.MonitoringManager
                 else
                 {
                     MessageBox.Show("サービスを開始できませんでした。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    App.g_log.Write((int)MessageStatus.Debug, "<Warning> Service's status is not runnning.", "NotifierSetting::buttonServiceStart_Click"); 
+                    App.g_log.Write(LogLevel.DEBUG, "<Warning> Service's status is not runnning.", "NotifierSetting::buttonServiceStart_Click"); 
                 }
             }
             catch (Exception ex)
             {
                 MessageBox.Show("サービスを開始できませんでした。\r\n" + ex.Message, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                App.g_log.Write((int)MessageStatus.Debug, "<Error> Start watchdog service failed." + ex.Message, "NotifierSetting::buttonServiceStart_Click"); 
+                App.g_log.Write(LogLevel.DEBUG, "<Error> Start watchdog service failed." + ex.Message, "NotifierSetting::buttonServiceStart_Click"); 
             }
         }
 
@@ -893,7 +893,7 @@ namespace ZennoTo.MonitoringManager
                     return;
                 }
 
-                App.g_log.Write((int)MessageStatus.Debug, "Stop watchdog service.", "NotifierSetting::buttonServiceStop_Click"); 
+                App.g_log.Write(LogLevel.DEBUG, "Stop watchdog service.", "NotifierSetting::buttonServiceStop_Click"); 
 
                 if ( ServiceStatusBeforeChanging != null )
                 {
@@ -916,14 +916,14 @@ namespace ZennoTo.MonitoringManager
                 else
                 {
                     MessageBox.Show("サービスを停止できませんでした。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    App.g_log.Write((int)MessageStatus.Debug, "<Warning> Service's status is not stopped.", "NotifierSetting::buttonServiceStop_Click"); 
+                    App.g_log.Write(LogLevel.DEBUG, "<Warning> Service's status is not stopped.", "NotifierSetting::buttonServiceStop_Click"); 
                 }
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show("サービスを停止できませんでした。\r\n" + ex.Message, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                App.g_log.Write((int)MessageStatus.Debug, "<Error> Stop watchdog service failed." + ex.Message, "NotifierSetting::buttonServiceStop_Click"); 
+                App.g_log.Write(LogLevel.DEBUG, "<Error> Stop watchdog service failed." + ex.Message, "NotifierSetting::buttonServiceStop_Click"); 
             }
             
         }

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Setting = ElneBex;
+using ElneBex;
 
 namespace ZennoTo.MonitoringManager.UserControls
 {
@@ -66,7 +66,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 this.textNavi.Text = string.Empty;
             }
 
-            App.g_log.Write(Setting.LogLevel.DEBUG, string.Format("Set step:{0}", step.ToString()),
+            App.g_log.Write(LogLevel.DEBUG, string.Format("Set step:{0}", step.ToString()),
                 "NavigationControl:SetStepNavigation");
 
             switch (step)
@@ -366,7 +366,7 @@ namespace ZennoTo.MonitoringManager.UserControls
 
             if (MessageBox.Show(message, "ZennoTo", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                App.g_log.Write(Setting.LogLevel.INFO, "Skip navigation step.", "NavigationControl:buttonSkip_Click");
+                App.g_log.Write(LogLevel.INFO, "Skip navigation step.", "NavigationControl:buttonSkip_Click");
                 // Skipping raises End, the same step a finished tour ends with, so the host cannot
                 // tell them apart from the step alone.
                 this.SetStepNavigation(NavigateionStep.End);
@@ -420,7 +420,7 @@ namespace ZennoTo.MonitoringManager.UserControls
             }
             catch (Exception ex)
             {
-                App.g_log.Write(Setting.LogLevel.INFO, "Skip navigation step." + ex.Message,
+                App.g_log.Write(LogLevel.INFO, "Skip navigation step." + ex.Message,
                     "NavigationControl:buttonSkip_Click");
             }
         }
@@ -434,7 +434,7 @@ namespace ZennoTo.MonitoringManager.UserControls
 
             if (MessageBox.Show(message, "ZennoTo", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                App.g_log.Write(Setting.LogLevel.INFO, "Break navigation step.", "NavigationControl:buttonEnd_Click");
+                App.g_log.Write(LogLevel.INFO, "Break navigation step.", "NavigationControl:buttonEnd_Click");
                 // Break is raised instead of End, so the host can treat an interrupted tour
                 // differently from a finished or skipped one.
                 this.SetStepNavigation(NavigateionStep.Break);

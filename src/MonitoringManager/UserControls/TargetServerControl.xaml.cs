@@ -248,7 +248,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// <param name="e"></param>
         void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            App.g_log.Write(LogLevel.Debug, "TargetServerControl Loaded.", "TargetServerControl::UserControl_Loaded");
+            App.g_log.Write(LogLevel.DEBUG, "TargetServerControl Loaded.", "TargetServerControl::UserControl_Loaded");
             LoadServerInfo();
             // The flag is set only after LoadServerInfo finishes, so serverProp_PropertyChanged
             // ignores anything raised while the control is being filled.
@@ -371,7 +371,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// </summary>
         private void LoadServerInfo()
         {
-            App.g_log.Write(LogLevel.Debug, "Start LoadServerInfo.", "TargetServerControl::LoadServerInfo");
+            App.g_log.Write(LogLevel.DEBUG, "Start LoadServerInfo.", "TargetServerControl::LoadServerInfo");
             // With no server info, nothing is loaded and ServerID stays at 0.
             if (m_TargetServerInfo == null)
             {
@@ -471,14 +471,14 @@ namespace ZennoTo.MonitoringManager.UserControls
                 //溜まった画面の処理を行う
                 System.Windows.Forms.Application.DoEvents();
 
-                App.g_log.Write(LogLevel.Debug, "Exit LoadServerInfo.", "TargetServerControl::LoadServerInfo");
+                App.g_log.Write(LogLevel.DEBUG, "Exit LoadServerInfo.", "TargetServerControl::LoadServerInfo");
             }
             catch (Exception e)
             {
                 // Any failure while loading ends here. Whatever was already filled in stays as it
                 // is.
                 MessageBox.Show("サーバー情報の表示に失敗しました。\r\n" + e.Message, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Warning);
-                App.g_log.Write(LogLevel.Error, e.Message, "MainWindow:LoadServerInfo");
+                App.g_log.Write(LogLevel.ERROR, e.Message, "MainWindow:LoadServerInfo");
             }
         }
 
@@ -535,7 +535,7 @@ namespace ZennoTo.MonitoringManager.UserControls
             
             #endregion
 
-            App.g_log.Write(LogLevel.Debug, string.Format("GetTargetServerInfo: name:{0} ip:{1} port:{2} type:{3} time:{4}",serverProperty.Name,serverProperty.IPAddress,serverProperty.Port,serverProperty.Type.ToString(),serverProperty.RebootWaitingTime.ToString()), "TargetServerControl::GetTargetServerInfo");
+            App.g_log.Write(LogLevel.DEBUG, string.Format("GetTargetServerInfo: name:{0} ip:{1} port:{2} type:{3} time:{4}",serverProperty.Name,serverProperty.IPAddress,serverProperty.Port,serverProperty.Type.ToString(),serverProperty.RebootWaitingTime.ToString()), "TargetServerControl::GetTargetServerInfo");
             //主要な情報の取得
             m_TargetServerInfo.Name = serverProperty.Name;
             m_TargetServerInfo.IPAddress = serverProperty.IPAddress;
@@ -568,7 +568,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 m_TargetServerInfo.ActionList.Add(actionSetting);
             }
 
-            App.g_log.Write(LogLevel.Debug, "GetTargetServerInfo suceeded.", "TargetServerControl::GetTargetServerInfo");
+            App.g_log.Write(LogLevel.DEBUG, "GetTargetServerInfo suceeded.", "TargetServerControl::GetTargetServerInfo");
 
             return m_TargetServerInfo;
         }
@@ -901,7 +901,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// <param name="deleteAction"></param>
         void actionControl_SettingDeleteRequest(MMAction deleteAction)
         {
-            App.g_log.Write(LogLevel.Debug, "Receive SettingDeleteRequest.", "TargetServerControl::actionControl_SettingDeleteRequest");
+            App.g_log.Write(LogLevel.DEBUG, "Receive SettingDeleteRequest.", "TargetServerControl::actionControl_SettingDeleteRequest");
 
             // Only the first child with a matching ActionID is removed.
             // m_TargetServerInfo.ActionList is not changed here; it is rebuilt on the next
@@ -925,7 +925,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         /// <param name="deleteAction"></param>
         protected virtual void OnServerTypeActionAddingRequest(MMAction deleteAction)
         {
-            App.g_log.Write(LogLevel.Debug, "Receive OnServerTypeActionAddingRequest.", "TargetServerControl::OnServerTypeActionAddingRequest");
+            App.g_log.Write(LogLevel.DEBUG, "Receive OnServerTypeActionAddingRequest.", "TargetServerControl::OnServerTypeActionAddingRequest");
             if (ServerActionDeleteRequest != null)
             {
                 ServerActionDeleteRequest(this, deleteAction);
@@ -1032,7 +1032,7 @@ namespace ZennoTo.MonitoringManager.UserControls
                 }
                 catch(Exception exc)
                 {
-                    App.g_log.Write(LogLevel.Error, string.Format("Error : {0}", exc.ToString()), "TargetServerControl::buttonImageCustom_Click");
+                    App.g_log.Write(LogLevel.ERROR, string.Format("Error : {0}", exc.ToString()), "TargetServerControl::buttonImageCustom_Click");
                 }
             }
 
@@ -1051,7 +1051,7 @@ namespace ZennoTo.MonitoringManager.UserControls
             }
             catch(Exception x)
             {
-                App.g_log.Write(LogLevel.Error, string.Format("Error2 : {0}", x.ToString()), "TargetServerControl::buttonImageCustom_Click");
+                App.g_log.Write(LogLevel.ERROR, string.Format("Error2 : {0}", x.ToString()), "TargetServerControl::buttonImageCustom_Click");
             }
         }
     }
