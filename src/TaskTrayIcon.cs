@@ -209,13 +209,13 @@ namespace ZennoTo
         {
             // コンテキストメニューを作成
             ContextMenuStrip contextMenu = new ContextMenuStrip();
-            ToolStripMenuItem mainWindowCalleringMenuItem1 = new ToolStripMenuItem();         // 「監視マネージャー画面を開く」を押した場合の動作
-            mainWindowCalleringMenuItem1.Text = "監視マネージャー画面を開く";
-            mainWindowCalleringMenuItem1.TextAlign = ContentAlignment.MiddleLeft;
-            mainWindowCalleringMenuItem1.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream);
-            mainWindowCalleringMenuItem1.ImageAlign = ContentAlignment.MiddleLeft;
-            contextMenu.Items.Add(mainWindowCalleringMenuItem1);
-            mainWindowCalleringMenuItem1.Click += new EventHandler(openItem_Click);
+            ToolStripMenuItem openItem = new ToolStripMenuItem();         // 「監視マネージャー画面を開く」を押した場合の動作
+            openItem.Text = "監視マネージャー画面を開く";
+            openItem.TextAlign = ContentAlignment.MiddleLeft;
+            openItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream);
+            openItem.ImageAlign = ContentAlignment.MiddleLeft;
+            contextMenu.Items.Add(openItem);
+            openItem.Click += new EventHandler(openItem_Click);
 
             ToolStripMenuItem exitItem = new ToolStripMenuItem();         // 「終了」を選択した場合の動作
             exitItem.Text = "終了する";
