@@ -212,7 +212,7 @@ namespace ZennoTo
             ToolStripMenuItem openItem = new ToolStripMenuItem();         // 「監視マネージャー画面を開く」を押した場合の動作
             openItem.Text = "監視マネージャー画面を開く";
             openItem.TextAlign = ContentAlignment.MiddleLeft;
-            openItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream);
+            openItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth.ico")).Stream);
             openItem.ImageAlign = ContentAlignment.MiddleLeft;
             contextMenu.Items.Add(openItem);
             openItem.Click += new EventHandler(openItem_Click);
@@ -220,7 +220,7 @@ namespace ZennoTo
             ToolStripMenuItem exitItem = new ToolStripMenuItem();         // 「終了」を選択した場合の動作
             exitItem.Text = "終了する";
             exitItem.TextAlign = ContentAlignment.MiddleLeft;
-            exitItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "exit.png")).Stream);
+            exitItem.Image = new System.Drawing.Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/exit.png")).Stream);
             exitItem.ImageAlign = ContentAlignment.MiddleLeft;
             contextMenu.Items.Add(exitItem);
             exitItem.Click += new EventHandler(exitItem_Click);
@@ -295,28 +295,28 @@ namespace ZennoTo
                 case TaskTrayStatus.NONE: {
                     strMessage = STATUS_WATCHING;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth.ico")).Stream;
                     break;
                 }
                 case TaskTrayStatus.NORMAL:
                 {
                     strMessage = STATUS_WATCHING;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth.ico")).Stream;
                     break;
                 }
                 case TaskTrayStatus.ALERT:
                 {
                     strMessage = STATUS_ALERT;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth_warning.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth_warning.ico")).Stream;
                     break;
                 }
                 case TaskTrayStatus.STOP:
                 {
                     strMessage = STATUS_STOP;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth_stop.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth_stop.ico")).Stream;
                     break;
                 }
                 // The service-stopped state shares the stop icon with STOP, so only the tooltip
@@ -325,14 +325,14 @@ namespace ZennoTo
                 {
                     strMessage = STATUS_SERVICE_STOP;
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth_stop.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth_stop.ico")).Stream;
                     break;
                 }
                 // An unlisted status keeps the normal icon and leaves the tooltip text empty.
                 default:
                 {
                     // 画像取得
-                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/" + "Images" + "/" + "Icons" + "/" + "earth.ico")).Stream;
+                    img = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Images/Icons/earth.ico")).Stream;
                     break;
                 }
             }
