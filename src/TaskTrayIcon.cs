@@ -151,7 +151,7 @@ namespace ZennoTo
             // running gives SERVICE_STOP.
             if (App.g_ManagerMain.ServiceController.GetStatus() == ServiceControllerStatus.Running)
             {
-                if (server.WatchdogService.Control == 1)
+                if (server.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.On)
                 {
                     this.ChangeTaskTrayStatus(TaskTrayStatus.NORMAL);
                 }
@@ -462,7 +462,7 @@ namespace ZennoTo
                     // サービス起動状態
                     this.m_TaskTrayWindow.ServiceRunning = App.g_ManagerMain.ServiceController.GetStatus() == ServiceControllerStatus.Running;
                     // サービス起動可否状態
-                    this.m_TaskTrayWindow.PowerOn = m_serverConfiguration.WatchdogService.Control == 1;
+                    this.m_TaskTrayWindow.PowerOn = m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.On;
                     // サーバ一覧
                     this.m_TaskTrayWindow.ServerInfo = m_serverConfiguration.ServerInfo;
                     // サーバ一覧読み込み
