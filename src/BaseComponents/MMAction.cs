@@ -10,7 +10,7 @@ namespace ZennoTo.BaseComponents
     public abstract class MMAction
     {
         /// <summary> Recovery引数情報のリスト </summary>
-        private ArrayList m__recoveryInfoList;
+        private ArrayList m_recoveryInfoList;
 
         /// <summary>
         /// アクションの種別
@@ -101,10 +101,10 @@ namespace ZennoTo.BaseComponents
         /// </summary>
         public MMAction()
         {
-            this.m__recoveryInfoList = new ArrayList();
-            // RecoveryInfoList wraps the same storage as m__recoveryInfoList. Each Add or Clear is
+            this.m_recoveryInfoList = new ArrayList();
+            // RecoveryInfoList wraps the same storage as m_recoveryInfoList. Each Add or Clear is
             // locked on its own, but a whole parse is not one locked step.
-            this.RecoveryInfoList = ArrayList.Synchronized(this.m__recoveryInfoList);
+            this.RecoveryInfoList = ArrayList.Synchronized(this.m_recoveryInfoList);
 
             this.Recovery = string.Empty;
             this.RecoveryType = RecoveryType.None;
