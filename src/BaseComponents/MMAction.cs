@@ -142,49 +142,49 @@ namespace ZennoTo.BaseComponents
                 if (iCutStartPos != -1)
                 {
                     // 区切り文字|で文字列を区切る
-                    string temp1 = this.RecoveryInformation.Substring(iRecoveryCounter, iCutStartPos - iRecoveryCounter);
+                    string piece = this.RecoveryInformation.Substring(iRecoveryCounter, iCutStartPos - iRecoveryCounter);
 
                     // A piece ending in a backslash means the following '|' was escaped. The
                     // backslash is dropped, a literal '|' is appended, and the text is held in
                     // tempRecoveryInfo until an unescaped '|' or the end. For example, "a\|b|c"
                     // gives ["a|b", "c"].
-                    if (!string.IsNullOrEmpty(temp1) && string.Compare(temp1.Substring(temp1.Length - 1, 1), @"\") == 0)
+                    if (!string.IsNullOrEmpty(piece) && string.Compare(piece.Substring(piece.Length - 1, 1), @"\") == 0)
                     {
                         // \パイプの場合は保持する
-                        temp1 = temp1.Remove(temp1.Length - 1);
-                        tempRecoveryInfo += temp1;
+                        piece = piece.Remove(piece.Length - 1);
+                        tempRecoveryInfo += piece;
                         tempRecoveryInfo += "|";
                     }
                     else if (!string.IsNullOrEmpty(tempRecoveryInfo))
                     { // 区切り文字の場合はRecoveryInfoListに保存する
-                        this.RecoveryInfoList.Add(tempRecoveryInfo + temp1);
+                        this.RecoveryInfoList.Add(tempRecoveryInfo + piece);
                         tempRecoveryInfo = string.Empty;
                     }
                     else
                     {
                         // Empty pieces between two separators are kept. "a||b" gives ["a", "",
                         // "b"]. Only an empty piece after a final '|' is dropped.
-                        this.RecoveryInfoList.Add(temp1);
+                        this.RecoveryInfoList.Add(piece);
                     }
                 }
                 else
                 {
                     // 区切り文字が見つからなかった場合は最後の領域が保存領域！
-                    string temp1 = this.RecoveryInformation.Substring(iRecoveryCounter, this.RecoveryInformation.Length - iRecoveryCounter);
-                    temp1 = temp1.Replace(@"\|", "|");
+                    string piece = this.RecoveryInformation.Substring(iRecoveryCounter, this.RecoveryInformation.Length - iRecoveryCounter);
+                    piece = piece.Replace(@"\|", "|");
 
                     if (!string.IsNullOrEmpty(tempRecoveryInfo))
                     {
-                        this.RecoveryInfoList.Add(tempRecoveryInfo + temp1);
+                        this.RecoveryInfoList.Add(tempRecoveryInfo + piece);
                         break;
                     }
-                    else if (string.IsNullOrEmpty(temp1))
+                    else if (string.IsNullOrEmpty(piece))
                     {
                         break;
                     }
                     else
                     {
-                        this.RecoveryInfoList.Add(temp1);
+                        this.RecoveryInfoList.Add(piece);
                         break;
                     }
                 }
