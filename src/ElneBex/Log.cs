@@ -123,8 +123,7 @@ namespace ElneBex
                     {
                         // NumberStyles.None rejects signs and whitespace, so "-1" or " 3" keeps
                         // the previous level.
-                        int l = Int32.Parse(level, System.Globalization.NumberStyles.None);
-                        m_level = l;
+                        m_level = Int32.Parse(level, System.Globalization.NumberStyles.None);
                     }
                     catch
                     {
@@ -137,8 +136,7 @@ namespace ElneBex
                     string rotation = xnl[0].InnerText;
                     try
                     {
-                        bool b = Boolean.Parse(rotation);
-                        m_rotation = b;
+                        m_rotation = Boolean.Parse(rotation);
                     }
                     catch
                     {
@@ -171,8 +169,7 @@ namespace ElneBex
                     string maxFileSize = xnl[0].InnerText;
                     try
                     {
-                        long i = Int64.Parse(maxFileSize, System.Globalization.NumberStyles.None);
-                        m_maxFileSize = i;
+                        m_maxFileSize = Int64.Parse(maxFileSize, System.Globalization.NumberStyles.None);
                     }
                     catch
                     {
