@@ -25,8 +25,6 @@ using ZennoTo.MonitoringManager.Actions;
 using ZennoTo.MonitoringManager.Styles;
 using ZennoTo.MonitoringManager.UserControls;
 using ZennoTo.MonitoringManager.Works.Bots;
-using WatchdogService = ZennoTo.MonitoringManager.Configuration.MMWatchdogService;
-using ManagerData = ZennoTo.MonitoringManager.MManagerData;
 
 namespace ZennoTo.MonitoringManager
 {
@@ -184,7 +182,7 @@ namespace ZennoTo.MonitoringManager
 
           App.g_ManagerMain.AnnounceWatchdogServiceStatusToTaskTray();     // サービスが動いて居なければ、TrayIconに赤×を表示する
         }
-        else if(m_serverConfiguration.WatchdogService.Control == (int)WatchdogService.WatchdogControl.Off)
+        else if(m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.Off)
         {
           this.textFlowControl.SetTextFlowStatus(UserControls.TextFlowControl.TextFlowStatus.STOP, false);
         }
@@ -464,7 +462,7 @@ namespace ZennoTo.MonitoringManager
         InitializeWindowItems();
 
         // 電源ボタンが切れていれば、運用させないようにする
-        if (m_serverConfiguration.WatchdogService.Control == (int)WatchdogService.WatchdogControl.Off)
+        if (m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.Off)
         {
           // Setting IsChecked from code does not raise Click, so PowerStateChanged is called
           // directly to stop monitoring.
@@ -963,8 +961,8 @@ namespace ZennoTo.MonitoringManager
     private void StartSphereAroundAnimation()
     {
       App.g_log.Write(2, "Start StartSphereAroundAnimation.", "MainWindow::StartSphereAroundAnimation");
-      if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)ManagerData.AnimationOption.Run
-          && m_serverConfiguration.WatchdogService.Control == (int)WatchdogService.WatchdogControl.On)
+      if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)MManagerData.AnimationOption.Run
+          && m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.On)
       {
         // Stop before Begin restarts the full turn from angle 0.
         m_sphereAroundAnimation.Stop();
@@ -1707,7 +1705,7 @@ namespace ZennoTo.MonitoringManager
             m_managerConfiguration.WriteSettings();
 
             // アニメーション停止オプションの設定内容を適応
-            if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)ManagerData.AnimationOption.Run)
+            if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)MManagerData.AnimationOption.Run)
             {
               if (!this.textFlowControl.GetFlowAllowanceProperty())
               {
@@ -2401,11 +2399,11 @@ namespace ZennoTo.MonitoringManager
       {
         if (needInvoke)
         {
-          this.Dispatcher.Invoke(new Action<bool>(DrawServiceStatus), result.Status == (int)WatchdogService.WatchdogControl.On);
+          this.Dispatcher.Invoke(new Action<bool>(DrawServiceStatus), result.Status == (int)MMWatchdogService.WatchdogControl.On);
         }
         else
         {
-          this.DrawServiceStatus(result.Status == (int)WatchdogService.WatchdogControl.On);
+          this.DrawServiceStatus(result.Status == (int)MMWatchdogService.WatchdogControl.On);
         }
       }
     }
@@ -2876,9 +2874,9 @@ namespace ZennoTo.MonitoringManager
       try
       {
         // The settings file is written only when the value really changes.
-        if (m_serverConfiguration.WatchdogService.Control != (int)(powerOn ? WatchdogService.WatchdogControl.On : WatchdogService.WatchdogControl.Off))
+        if (m_serverConfiguration.WatchdogService.Control != (int)(powerOn ? MMWatchdogService.WatchdogControl.On : MMWatchdogService.WatchdogControl.Off))
         {
-          m_serverConfiguration.WatchdogService.Control = (powerOn ? (int)WatchdogService.WatchdogControl.On : (int)WatchdogService.WatchdogControl.Off);
+          m_serverConfiguration.WatchdogService.Control = (powerOn ? (int)MMWatchdogService.WatchdogControl.On : (int)MMWatchdogService.WatchdogControl.Off);
           m_serverConfiguration.WriteSettings();
         }
 
@@ -2913,7 +2911,7 @@ namespace ZennoTo.MonitoringManager
       StartSphereAroundAnimation();
       App.g_ManagerMain.ResumeFileChecker();
       this.textFlowControl.SetTextFlowStatus(TextFlowControl.TextFlowStatus.NORMAL);
-      if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)ManagerData.AnimationOption.Run)
+      if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)MManagerData.AnimationOption.Run)
       {
         this.textFlowControl.ResumeFlowText();
       }
@@ -3056,7 +3054,7 @@ namespace ZennoTo.MonitoringManager
         // 240 is set only after opening, so the open animation can start from 0.
         gridAllColumnTool.MinWidth = 240;
 
-        if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)ManagerData.AnimationOption.Run)
+        if (m_managerConfiguration.ManagerData.AnimationStopOption == (int)MManagerData.AnimationOption.Run)
         {
           this.textFlowControl.ResumeFlowText();
         }
@@ -3206,7 +3204,7 @@ namespace ZennoTo.MonitoringManager
         // switch being off, then normal.
         this.textFlowControl.SetTextFlowStatus(UserControls.TextFlowControl.TextFlowStatus.SERVICE_STOP);
       }
-      else if (m_serverConfiguration.WatchdogService.Control == (int)WatchdogService.WatchdogControl.Off)
+      else if (m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.Off)
       {
         this.textFlowControl.SetTextFlowStatus(UserControls.TextFlowControl.TextFlowStatus.STOP);
       }
@@ -3336,9 +3334,9 @@ namespace ZennoTo.MonitoringManager
     {
       if (isStart)
       {
-        if (m_serverConfiguration.WatchdogService.Control == (int)WatchdogService.WatchdogControl.Off)
+        if (m_serverConfiguration.WatchdogService.Control == (int)MMWatchdogService.WatchdogControl.Off)
         {
-          m_serverConfiguration.WatchdogService.Control = (int)WatchdogService.WatchdogControl.On;
+          m_serverConfiguration.WatchdogService.Control = (int)MMWatchdogService.WatchdogControl.On;
           m_serverConfiguration.WriteSettings();
         }
       }
