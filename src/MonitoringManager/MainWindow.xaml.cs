@@ -1886,7 +1886,7 @@ namespace ZennoTo.MonitoringManager
       try
       {
         string typeName = GetActionTypeNameFromImageControlName(imageControl.Name);
-        DataObject data = new DataObject(DataFormats.Text.ToString(), typeName);
+        DataObject data = new DataObject(DataFormats.Text, typeName);
         DragDrop.DoDragDrop(DragSource, data, DragDropEffects.Move);
       }
       catch
@@ -2583,7 +2583,7 @@ namespace ZennoTo.MonitoringManager
         return;
       }
 
-      MMTargetServer server = (MMTargetServer)m_serverConfiguration.ServerInfo[result.ServerName];
+      MMTargetServer server = m_serverConfiguration.ServerInfo[result.ServerName];
       ManagerGlobal.AlertStatus alertStatus = ManagerGlobal.GetAlertStatus(server);
 
       foreach (TargetServerControl control in this.dockServerInfoContainer.Children)
@@ -2673,7 +2673,7 @@ namespace ZennoTo.MonitoringManager
         return;
       }
 
-      MMTargetServer server = (MMTargetServer)m_serverConfiguration.ServerInfo[result.ServerName];
+      MMTargetServer server = m_serverConfiguration.ServerInfo[result.ServerName];
       bool existSameResult = false;
       try
       {
@@ -2724,7 +2724,7 @@ namespace ZennoTo.MonitoringManager
         foreach (MMAction action in server.ActionList)
         {
           // 有効な項目だけ診断
-          if (action.Validity == (int)ActionValidity.Valid)
+          if (action.Validity == ActionValidity.Valid)
           {
             // アクションごとの結果を取得
             ResultGeneral result = server.GetActionResult(action.Name);
@@ -2981,7 +2981,7 @@ namespace ZennoTo.MonitoringManager
         foreach (MMAction action in server.ActionList)
         {
           // 有効な項目だけ診断
-          if (action.Validity == (int)ActionValidity.Valid)
+          if (action.Validity == ActionValidity.Valid)
           {
             // Only enabled actions count. Servers whose actions are all disabled turn off without
             // a confirmation.
