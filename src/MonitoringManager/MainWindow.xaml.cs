@@ -1378,22 +1378,22 @@ namespace ZennoTo.MonitoringManager
 
         Console.WriteLine(setingAngle);
         // 回転のアニメーション
-        DoubleAnimation tempAngleAnimation = new DoubleAnimation();
+        DoubleAnimation angleAnimation = new DoubleAnimation();
         // With IsAdditive the To value is added on top of the angle's base value. The Completed
         // handler then hands m_setRotateAngle to the mouse controller, because FillBehavior.Stop
         // drops the animated value once the storyboard ends.
-        tempAngleAnimation.IsAdditive = true;
-        tempAngleAnimation.IsCumulative = false;
-        tempAngleAnimation.Duration = new System.Windows.Duration(TimeSpan.FromMilliseconds(700));
-        tempAngleAnimation.To = setingAngle;
+        angleAnimation.IsAdditive = true;
+        angleAnimation.IsCumulative = false;
+        angleAnimation.Duration = new System.Windows.Duration(TimeSpan.FromMilliseconds(700));
+        angleAnimation.To = setingAngle;
 
         Storyboard storyboard = new Storyboard();
-        Storyboard.SetTargetName(tempAngleAnimation, "cameraAngleRotationZ");
-        Storyboard.SetTargetProperty(tempAngleAnimation, new PropertyPath(AxisAngleRotation3D.AngleProperty));
-        storyboard.Children.Add(tempAngleAnimation);
+        Storyboard.SetTargetName(angleAnimation, "cameraAngleRotationZ");
+        Storyboard.SetTargetProperty(angleAnimation, new PropertyPath(AxisAngleRotation3D.AngleProperty));
+        storyboard.Children.Add(angleAnimation);
 
         // カメラの移動のアニメーション
-        Point3DAnimationUsingKeyFrames tempCameraAnimation = new Point3DAnimationUsingKeyFrames();
+        Point3DAnimationUsingKeyFrames cameraAnimation = new Point3DAnimationUsingKeyFrames();
 
         // The camera pulls out to three times its X and Y distance by 300 ms, holds there until
         // 700 ms while the rotation finishes, and returns to its starting point at 900 ms. Z is
@@ -1411,13 +1411,13 @@ namespace ZennoTo.MonitoringManager
         afterPoint3D.Value = new Point3D(camera.Position.X, camera.Position.Y, camera.Position.Z);
         afterPoint3D.KeyTime = TimeSpan.FromMilliseconds(900);
 
-        tempCameraAnimation.KeyFrames.Add(beforePoint3D1);
-        tempCameraAnimation.KeyFrames.Add(beforePoint3D2);
-        tempCameraAnimation.KeyFrames.Add(afterPoint3D);
+        cameraAnimation.KeyFrames.Add(beforePoint3D1);
+        cameraAnimation.KeyFrames.Add(beforePoint3D2);
+        cameraAnimation.KeyFrames.Add(afterPoint3D);
 
-        Storyboard.SetTargetName(tempCameraAnimation, "camera");
-        Storyboard.SetTargetProperty(tempCameraAnimation, new PropertyPath(ProjectionCamera.PositionProperty));
-        storyboard.Children.Add(tempCameraAnimation);
+        Storyboard.SetTargetName(cameraAnimation, "camera");
+        Storyboard.SetTargetProperty(cameraAnimation, new PropertyPath(ProjectionCamera.PositionProperty));
+        storyboard.Children.Add(cameraAnimation);
 
         // Stop removes the animated values when the storyboard finishes. Camera and angle fall
         // back to their base values, and the Completed handler applies the final angle itself.
