@@ -2084,10 +2084,10 @@ namespace ZennoTo.MonitoringManager
           // 2Dモデル（立体マップのサーバー画像 Viewport3Dコントロール）
           _2DModelControl newServerModelControl = null;
           // 立体マップのサーバー枠線モデル
-          _3DModelControl connectionControl1 = null;   // active線
-          _3DModelControl connectionControl2 = null;   // passive線
+          _3DModelControl activeConnectionControl = null;   // active線
+          _3DModelControl passiveConnectionControl = null;   // passive線
           // newServer単品分のモデルを作る
-          m_modelControler.AddNewServer(newServer, out newServerModelControl, out connectionControl1, out connectionControl2);
+          m_modelControler.AddNewServer(newServer, out newServerModelControl, out activeConnectionControl, out passiveConnectionControl);
 
 
           // 立体マップのサーバー画像イベント登録
@@ -2097,8 +2097,8 @@ namespace ZennoTo.MonitoringManager
 
           //　立体マップのサーバー画像、枠線を立体シーンに登録する
           modelsCountainer.Children.Add(newServerModelControl.GetViewport2DVisual3D());
-          modelsCountainer.Children.Add(connectionControl1);
-          modelsCountainer.Children.Add(connectionControl2);
+          modelsCountainer.Children.Add(activeConnectionControl);
+          modelsCountainer.Children.Add(passiveConnectionControl);
 
           // 円のモデルを表示させる
           this.ReloadCircleModel();
