@@ -21,7 +21,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionCustom()
         {
             Type = ActionType.Custom;
-            Validity = 1;
+            Validity = ActionValidity.Valid;
             CheckInterval = 60000;
 
             ThresholdCount = 3;

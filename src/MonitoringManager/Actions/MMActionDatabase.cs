@@ -45,7 +45,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionDatabase()
         { 
             Type = ZennoTo.BaseComponents.ActionType.Database;
-            Validity = 1;
+            Validity = ActionValidity.Valid;
             // CheckInterval is in milliseconds: 60 * 1000 = 60000, one minute.
             CheckInterval = 60 * 1000; // 60sec.
             ThresholdCount = 3;

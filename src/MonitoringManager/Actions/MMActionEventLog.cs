@@ -48,7 +48,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionEventLog()
         {
             Type = ActionType.EventLog;
-            Validity = 1;
+            Validity = ActionValidity.Valid;
             // Ten times the custom check default of 60000.
             CheckInterval = 600000;
 

@@ -25,7 +25,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionHardware()
         {
             this.Type = ActionType.Hardware;
-            this.Validity = 1;
+            this.Validity = ActionValidity.Valid;
             this.CheckInterval = 60000;
             this.Direction = ActionDirection.Passive;
             this.ThresholdCount = 3;

@@ -17,7 +17,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionPing()
         {
             Type = ActionType.Ping;
-            Validity = 1;
+            Validity = ActionValidity.Valid;
             CheckInterval = 60000;
             Direction = ActionDirection.Active;
             ThresholdCount = 3;

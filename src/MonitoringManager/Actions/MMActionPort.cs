@@ -19,7 +19,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionPort()
         {
             Type = ActionType.Port;
-            Validity = 1;
+            Validity = ActionValidity.Valid;
             CheckInterval = 60000;
             Direction = ActionDirection.Active;
             ThresholdCount = 3;

@@ -22,7 +22,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionProcess()
         {
             Type = ActionType.Process;
-            Validity = 1;
+            Validity = ActionValidity.Valid;
             CheckInterval = 60000;
             Direction = ActionDirection.Active;
             Process = string.Empty;

@@ -14,7 +14,7 @@ namespace ZennoTo.MonitoringManager.Actions
         public MMActionWeb() : base()
         {
             Type = ZennoTo.BaseComponents.ActionType.Web;
-            Validity = 1;
+            Validity = ZennoTo.BaseComponents.ActionValidity.Valid;
             // Interval is in milliseconds: 60 * 1000 = 60000, one check per minute.
             CheckInterval = 60 * 1000;
             ThresholdCount = 3;
