@@ -412,7 +412,7 @@ namespace ZennoTo.MonitoringManager
             }
 
             // Validity 0 marks a disabled check, and its icon is dimmed to half opacity.
-            if (this.ServerActionSetting.Validity == 0)
+            if (this.ServerActionSetting.Validity == ActionValidity.Invalid)
             {
                 this.imageSetting.Opacity = 0.5d;
             }
@@ -627,7 +627,7 @@ namespace ZennoTo.MonitoringManager
                     return;
                 }
 
-                if (mmAction.Validity == 0)
+                if (mmAction.Validity == ActionValidity.Invalid)
                 {
                     imageSetting.Opacity = 0.5d;
                 }

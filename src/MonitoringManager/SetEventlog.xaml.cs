@@ -43,7 +43,7 @@ namespace ZennoTo.MonitoringManager
       this.m_actionEventlog = actionEventlog;
 
       // 設定内容を画面に転記する。
-      this.checkValidity.IsChecked = (actionEventlog.Validity == 1);
+      this.checkValidity.IsChecked = (actionEventlog.Validity == ActionValidity.Valid);
       // CheckInterval is held in milliseconds but shown in seconds; integer division drops the
       // remainder, so 90500 shows as "90" and saves back as 90000.
       this.textTerm.textBox.Text = (actionEventlog.CheckInterval / 1000).ToString();
@@ -141,7 +141,7 @@ namespace ZennoTo.MonitoringManager
       m_actionEventlog = (MMActionEventLog)recoveryControl.ActionSetting;
 
       // 入力された値を格納
-      m_actionEventlog.Validity = (bool)checkValidity.IsChecked ? 1 : 0;
+      m_actionEventlog.Validity = (bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid;
       // Stored CheckInterval is in milliseconds, so 90 seconds entered becomes 90000. int.Parse
       // throws FormatException if the text is not an integer.
       m_actionEventlog.CheckInterval = int.Parse(textTerm.textBox.Text) * 1000;
@@ -190,7 +190,7 @@ namespace ZennoTo.MonitoringManager
       // do not make this return true. int.Parse throws on non-integer interval text.
       bool oldValueQueried = false;
       // 格納した情報が実際に変更されているかどうかを判定
-      if (this.m_actionEventlog.Validity != ((bool)checkValidity.IsChecked ? 1 : 0))
+      if (this.m_actionEventlog.Validity != ((bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid))
         oldValueQueried = true;
       if (this.m_actionEventlog.CheckInterval != (int.Parse(textTerm.textBox.Text) * 1000))
         oldValueQueried = true;

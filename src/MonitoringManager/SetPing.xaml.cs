@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using ZennoTo.BaseComponents;
 using ZennoTo.MonitoringManager.Actions;
 using ZennoTo.MonitoringManager.Global;
 using ZennoTo.MonitoringManager.Works;
@@ -22,7 +23,7 @@ namespace ZennoTo.MonitoringManager
 
 			m_actionPing = pingSetting;
 
-			checkValidity.IsChecked = (pingSetting.Validity == 1);
+			checkValidity.IsChecked = (pingSetting.Validity == ActionValidity.Valid);
 
 			// Stored in milliseconds but shown in seconds. Integer division truncates, so 2500 ms
 			// shows as 2 and is saved back as 2000.
@@ -66,7 +67,7 @@ namespace ZennoTo.MonitoringManager
 			m_actionPing = (MMActionPing)recoveryControl.ActionSetting;
 
 			// setting contents
-			m_actionPing.Validity       = (checkValidity.IsChecked == true) ? 1 : 0;
+			m_actionPing.Validity       = (checkValidity.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid;
 			// int.Parse throws on empty or non-numeric text, so HasFailedInput must pass first.
 			m_actionPing.CheckInterval  = int.Parse(textTerm.textBox.Text) * 1000;
 			m_actionPing.ThresholdCount = int.Parse(textRetry.textBox.Text);
@@ -86,7 +87,7 @@ namespace ZennoTo.MonitoringManager
 		{
 			// check changed.
 			bool result = false;
-			if (m_actionPing.Validity != ((checkValidity.IsChecked == true) ? 1 : 0)) result = true;
+			if (m_actionPing.Validity != ((checkValidity.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid)) result = true;
 			if (m_actionPing.CheckInterval != (int.Parse(textTerm.textBox.Text) * 1000)) result = true;
 			if (m_actionPing.ThresholdCount != int.Parse(textRetry.textBox.Text)) result = true;
 			if (m_actionPing.Name != textName.Text.Trim()) result = true;

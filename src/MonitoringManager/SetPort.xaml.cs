@@ -32,7 +32,7 @@ namespace ZennoTo.MonitoringManager
 
             // Fields are filled before the change handlers are attached below, so loading raises
             // no SettingChanged.
-            checkValidity.IsChecked = (actionPort.Validity == 1);
+            checkValidity.IsChecked = (actionPort.Validity == ActionValidity.Valid);
             // CheckInterval is kept in milliseconds and shown in whole seconds; integer division
             // drops the rest, so 2500 shows as 2.
             textTerm.textBox.Text = (actionPort.CheckInterval / 1000).ToString();
@@ -73,7 +73,7 @@ namespace ZennoTo.MonitoringManager
             // constructor.
             m_actionPort = (MMActionPort)recoveryControl.ActionSetting;
 
-            m_actionPort.Validity = checkValidity.IsChecked == true ? 1 : 0;
+            m_actionPort.Validity = checkValidity.IsChecked == true ? ActionValidity.Valid : ActionValidity.Invalid;
             m_actionPort.CheckInterval = int.Parse(textTerm.textBox.Text) * 1000;
             m_actionPort.ThresholdCount = int.Parse(textRetry.textBox.Text);
             m_actionPort.Name = textName.Text.Trim();
@@ -91,7 +91,7 @@ namespace ZennoTo.MonitoringManager
         {
             bool bFlag = false;
 
-            if (m_actionPort.Validity != (checkValidity.IsChecked == true ? 1 : 0))
+            if (m_actionPort.Validity != (checkValidity.IsChecked == true ? ActionValidity.Valid : ActionValidity.Invalid))
             {
                 bFlag = true;
             }

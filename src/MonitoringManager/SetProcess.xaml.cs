@@ -25,7 +25,7 @@ namespace ZennoTo.MonitoringManager
 
             m_actionProcess = actionProcess;
 
-            checkValidity.IsChecked = m_actionProcess.Validity == 1 ? true : false;
+            checkValidity.IsChecked = m_actionProcess.Validity == ActionValidity.Valid ? true : false;
             // The interval is stored in milliseconds and shown in whole seconds. Integer division
             // drops the remainder, so 90500 ms shows as 90 and is saved back as 90000.
             textTerm.textBox.Text = (m_actionProcess.CheckInterval / 1000).ToString();
@@ -70,7 +70,7 @@ namespace ZennoTo.MonitoringManager
             // instance.
             m_actionProcess = (MMActionProcess)recoveryControl.ActionSetting;
             // 監視設定
-            m_actionProcess.Validity = (bool)checkValidity.IsChecked ? 1 : 0;
+            m_actionProcess.Validity = (bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid;
             // int.Parse throws on empty or non-numeric text, so HasFailedInput must pass first.
             // Seconds become milliseconds here, e.g. 30 becomes 30000.
             m_actionProcess.CheckInterval = int.Parse(textTerm.textBox.Text) * 1000;
@@ -92,7 +92,7 @@ namespace ZennoTo.MonitoringManager
         {
             bool flgChanged = false;
 
-            UInt16 validity = (UInt16)((bool)checkValidity.IsChecked ? 1 : 0);
+            UInt16 validity = (UInt16)((bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid);
             if (m_actionProcess.Validity != validity)
             {
                 flgChanged = true;

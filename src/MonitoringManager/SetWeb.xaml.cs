@@ -26,7 +26,7 @@ namespace ZennoTo.MonitoringManager
             this.InitializeComponent();
             m_actionWeb = actionWeb;
 
-            checkValidity.IsChecked = (actionWeb.Validity == 1);
+            checkValidity.IsChecked = (actionWeb.Validity == ActionValidity.Valid);
             // CheckInterval is in milliseconds but shown in seconds, e.g. 60000 shows "60".
             // Integer division drops any remainder.
             textTerm.textBox.Text = (actionWeb.CheckInterval / 1000).ToString();
@@ -75,7 +75,7 @@ namespace ZennoTo.MonitoringManager
         {
             recoveryControl.StockSetting();
             m_actionWeb = (MMActionWeb)recoveryControl.ActionSetting;
-            m_actionWeb.Validity = ((checkValidity.IsChecked == true) ? (1) : (0));
+            m_actionWeb.Validity = ((checkValidity.IsChecked == true) ? (ActionValidity.Valid) : (ActionValidity.Invalid));
             // Call HasFailedInput first: int.Parse throws on non-numeric text. Seconds become
             // milliseconds, e.g. "30" gives 30000.
             m_actionWeb.CheckInterval = int.Parse(textTerm.textBox.Text) * 1000;
@@ -93,7 +93,7 @@ namespace ZennoTo.MonitoringManager
             // Name and URL are compared trimmed, so edits that only add surrounding spaces are not
             // reported as changes.
             bool isDifferent = false;
-            if(m_actionWeb.Validity != ((checkValidity.IsChecked == true)?(1):(0))) {isDifferent = true;}
+            if(m_actionWeb.Validity != ((checkValidity.IsChecked == true)?(ActionValidity.Valid):(ActionValidity.Invalid))) {isDifferent = true;}
             if(m_actionWeb.CheckInterval != int.Parse(textTerm.textBox.Text) * 1000){isDifferent = true;}
             if(m_actionWeb.ThresholdCount != int.Parse(textRetry.textBox.Text)){isDifferent = true;}
             if(m_actionWeb.Name != textName.Text.Trim()){isDifferent = true;}
