@@ -33,7 +33,7 @@ namespace ZennoTo.MonitoringManager
             // Recovery options are loaded before this panel's own fields are filled.
             recoveryControl.ActionSetting = actionDatabase;
             recoveryControl.LoadSetting();
-            checkValidity.IsChecked = (actionDatabase.Validity == (int)ActionValidity.Valid) ? true : false;
+            checkValidity.IsChecked = (actionDatabase.Validity == ActionValidity.Valid) ? true : false;
             textTerm.textBox.Text = (actionDatabase.CheckInterval / 1000).ToString();
             textRetry.textBox.Text = actionDatabase.ThresholdCount.ToString();
             textName.Text = actionDatabase.Name;
@@ -44,8 +44,8 @@ namespace ZennoTo.MonitoringManager
             textPassword.Password = clsCrypt.DecryptString(actionDatabase.Password);
             // ConnectionOnly reuses ActionValidity as a flag, where Valid means connection only.
             // Any other value selects table access.
-            radioConnectionOnly.IsChecked = (actionDatabase.ConnectionOnly == (int)ActionValidity.Valid) ? true : false;
-            radioTableAccess.IsChecked = (actionDatabase.ConnectionOnly == (int)ActionValidity.Valid) ? false : true;
+            radioConnectionOnly.IsChecked = (actionDatabase.ConnectionOnly == ActionValidity.Valid) ? true : false;
+            radioTableAccess.IsChecked = (actionDatabase.ConnectionOnly == ActionValidity.Valid) ? false : true;
             textTable.Text = actionDatabase.Table;            
             // Any Direction other than Passive is shown as Active.
             radioButtonActive.IsChecked = (actionDatabase.Direction == ActionDirection.Passive) ? false : true;
@@ -176,7 +176,7 @@ namespace ZennoTo.MonitoringManager
             recoveryControl.StockSetting();
             m_actionDatabase = (MMActionDatabase)recoveryControl.ActionSetting;
 
-            m_actionDatabase.Validity = (checkValidity.IsChecked == true) ? (int)ActionValidity.Valid : (int)ActionValidity.Invalid;
+            m_actionDatabase.Validity = (checkValidity.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid;
             m_actionDatabase.CheckInterval = int.Parse(textTerm.textBox.Text) * 1000;
             m_actionDatabase.ThresholdCount = int.Parse(textRetry.textBox.Text);
             m_actionDatabase.Direction = (radioButtonPassive.IsChecked == true) ? ActionDirection.Passive : ActionDirection.Active;
@@ -185,7 +185,7 @@ namespace ZennoTo.MonitoringManager
             m_actionDatabase.User = textUser.Text.Trim();
             // The password is not trimmed, so leading and trailing spaces are kept.
             m_actionDatabase.Password = clsCrypt.EncryptString(textPassword.Password);
-            m_actionDatabase.ConnectionOnly = (radioConnectionOnly.IsChecked == true) ? (int)ActionValidity.Valid : (int)ActionValidity.Invalid;
+            m_actionDatabase.ConnectionOnly = (radioConnectionOnly.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid;
             m_actionDatabase.Table = textTable.Text.Trim();
             m_actionDatabase.LastUpdate = DateTime.Now;
 
@@ -200,7 +200,7 @@ namespace ZennoTo.MonitoringManager
         {
             bool retBool = false;
 
-            if (m_actionDatabase.Validity != ((checkValidity.IsChecked == true) ? (int)ActionValidity.Valid : (int)ActionValidity.Invalid)) retBool = true;
+            if (m_actionDatabase.Validity != ((checkValidity.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid)) retBool = true;
             if (m_actionDatabase.CheckInterval != (int.Parse(textTerm.textBox.Text) * 1000)) retBool = true;
             if (m_actionDatabase.ThresholdCount != int.Parse(textRetry.textBox.Text)) retBool = true;
             if (m_actionDatabase.Name != textName.Text.Trim()) retBool = true;

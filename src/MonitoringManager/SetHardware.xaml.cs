@@ -26,7 +26,7 @@ namespace ZennoTo.MonitoringManager
         {
             InitializeComponent();
             m_actionHardware = actionHardware;
-            checkValidity.IsChecked = (actionHardware.Validity == (int)ActionValidity.Valid) ? true : false;
+            checkValidity.IsChecked = (actionHardware.Validity == ActionValidity.Valid) ? true : false;
             // The interval is stored in milliseconds but shown in seconds. Integer division drops
             // any remainder, so a stored 90500 shows as 90.
             textTerm.textBox.Text = (actionHardware.CheckInterval / 1000).ToString();
@@ -73,7 +73,7 @@ namespace ZennoTo.MonitoringManager
             // control wrote.
             recoveryControl.StockSetting();
             m_actionHardware = (MMActionHardware)recoveryControl.ActionSetting;
-            m_actionHardware.Validity = (checkValidity.IsChecked == true) ? (int)ActionValidity.Valid : (int)ActionValidity.Invalid;
+            m_actionHardware.Validity = (checkValidity.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid;
             // Call this only after HasFailedInput returns false, because int.Parse throws
             // FormatException on non-numeric text. An entry of 60 seconds is stored as 60000.
             m_actionHardware.CheckInterval = int.Parse(textTerm.textBox.Text) * 1000;
@@ -97,7 +97,7 @@ namespace ZennoTo.MonitoringManager
         {
             bool retBool = false;
 
-            if (m_actionHardware.Validity != ((checkValidity.IsChecked == true) ? (int)ActionValidity.Valid : (int)ActionValidity.Invalid)) retBool = true;
+            if (m_actionHardware.Validity != ((checkValidity.IsChecked == true) ? ActionValidity.Valid : ActionValidity.Invalid)) retBool = true;
             if (m_actionHardware.CheckInterval != (int.Parse(textTerm.textBox.Text) * 1000)) retBool = true;
             if (m_actionHardware.ThresholdCount != int.Parse(textRetry.textBox.Text)) retBool = true;
             if (m_actionHardware.Name != textName.Text.Trim()) retBool = true;

@@ -92,8 +92,7 @@ namespace ZennoTo.MonitoringManager
         {
             bool flgChanged = false;
 
-            UInt16 validity = (UInt16)((bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid);
-            if (m_actionProcess.Validity != validity)
+            if (m_actionProcess.Validity != ((bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid))
             {
                 flgChanged = true;
             }
