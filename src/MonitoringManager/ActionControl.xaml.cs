@@ -443,14 +443,14 @@ namespace ZennoTo.MonitoringManager
             // 無効なら、ステータスは固定文言にする
             if (!validity)
             {
-                status = "設定が無効です。";
+                status = ManagerGlobal.ACTION_STATUS_INVALID_SETTING;
                 information = string.Empty;
                 lastUpdate = string.Empty;
                 this.imageSetting.Opacity = 0.5d;  // 無効なので透過させる
             }
             else if (result == null)
             {
-                status = "結果がありません。";
+                status = ManagerGlobal.ACTION_STATUS_NO_RESULT;
                 information = string.Empty;
                 lastUpdate = string.Empty;
             }
