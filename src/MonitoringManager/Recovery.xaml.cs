@@ -8,8 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 
-using BC = ZennoTo.BaseComponents;
-using GL = ZennoTo.MonitoringManager.Global.ManagerGlobal;
+using ZennoTo.BaseComponents;
+using ZennoTo.MonitoringManager.Global;
 
 using ZennoTo.MonitoringManager.Works;
 
@@ -30,12 +30,12 @@ namespace ZennoTo.MonitoringManager
         /// <summary>
         /// ActionSetting プロパティを取得または設定します。
         /// </summary>
-        public BC.MMAction ActionSetting { get; set; }
+        public MMAction ActionSetting { get; set; }
 
         /// <summary>
         /// 設定が変更された時に発生するイベント
         /// </summary>
-        public event GL.ActionSettingChangedEventHandler SettingChanged;
+        public event ManagerGlobal.ActionSettingChangedEventHandler SettingChanged;
 
         /// <summary>
         /// This stays false until Loaded, and it suppresses the selection handling that runs during
@@ -120,17 +120,17 @@ namespace ZennoTo.MonitoringManager
                 // The indexes 0 to 4 must match the ComboBoxItem order in the XAML. The same
                 // mapping is repeated in StockSetting, HasFailedInput and
                 // StartAnimationsByRecoveryType.
-                case BC.RecoveryType.None:
+                case RecoveryType.None:
                     {
                         comboRecoveryType.SelectedIndex = 0;
                         break;
                     }
-                case BC.RecoveryType.Reboot:
+                case RecoveryType.Reboot:
                     {
                         comboRecoveryType.SelectedIndex = 1;
                         break;
                     }
-                case BC.RecoveryType.ProcessStart:
+                case RecoveryType.ProcessStart:
                     {
                         // The stored format is "path|args|waitMs|1", and at least four fields are
                         // required. If there are fewer fields, or the text is empty, the process
@@ -171,7 +171,7 @@ namespace ZennoTo.MonitoringManager
                         comboRecoveryType.SelectedIndex = 2;
                         break;
                     }
-                case BC.RecoveryType.ServiceRestart:
+                case RecoveryType.ServiceRestart:
                     {
                         // The service name is stored as the whole information string, with no
                         // separator.
@@ -181,12 +181,12 @@ namespace ZennoTo.MonitoringManager
                     }
                 // This type has no combo item, so it shows as "none". Storing without changing the
                 // selection then writes RecoveryType.None.
-                case BC.RecoveryType.SQLServerMirroringFailover:
+                case RecoveryType.SQLServerMirroringFailover:
                     {
                         comboRecoveryType.SelectedIndex = 0;
                         break;
                     }
-                case BC.RecoveryType.Custom:
+                case RecoveryType.Custom:
                     {
                         // The stored format is "dll|class". HasFailedInput rejects '|' in both
                         // parts, so this split yields exactly those two fields.
@@ -250,7 +250,7 @@ namespace ZennoTo.MonitoringManager
             {
                 case 0: // 未設定
                     {
-                        this.ActionSetting.RecoveryType = BC.RecoveryType.None;
+                        this.ActionSetting.RecoveryType = RecoveryType.None;
                         this.ActionSetting.RecoveryInformation = string.Empty;
                         // Recovery holds the enum's name, for example "None". Every branch sets it
                         // after RecoveryType, so the two always agree.
@@ -259,14 +259,14 @@ namespace ZennoTo.MonitoringManager
                     }
                 case 1: // 再起動
                     {
-                        this.ActionSetting.RecoveryType = BC.RecoveryType.Reboot;
+                        this.ActionSetting.RecoveryType = RecoveryType.Reboot;
                         this.ActionSetting.RecoveryInformation = string.Empty;
                         this.ActionSetting.Recovery = this.ActionSetting.RecoveryType.ToString();   // 旧バージョンの互換性
                         break;
                     }
                 case 2: // プロセス起動
                     {
-                        this.ActionSetting.RecoveryType = BC.RecoveryType.ProcessStart;
+                        this.ActionSetting.RecoveryType = RecoveryType.ProcessStart;
                         // The wait is written back in milliseconds: 5 seconds gives 5000, and an
                         // unchecked box gives 0. The fourth field is always "1". int.Parse throws
                         // on text that isn't an integer, so the wait text must already have passed
@@ -281,14 +281,14 @@ namespace ZennoTo.MonitoringManager
                     }
                 case 3: // サービス再起動
                     {
-                        this.ActionSetting.RecoveryType = BC.RecoveryType.ServiceRestart;
+                        this.ActionSetting.RecoveryType = RecoveryType.ServiceRestart;
                         this.ActionSetting.RecoveryInformation = textService.Text.Trim();
                         this.ActionSetting.Recovery = this.ActionSetting.RecoveryType.ToString();   // 旧バージョンの互換性
                         break;
                     }
                 case 4: // カスタム
                     {
-                        this.ActionSetting.RecoveryType = BC.RecoveryType.Custom;
+                        this.ActionSetting.RecoveryType = RecoveryType.Custom;
                         string dllName = string.Empty;
                         // The text is trimmed before storing, so stray spaces around the DLL name
                         // never reach the stored string.
@@ -373,7 +373,7 @@ namespace ZennoTo.MonitoringManager
                     {
                         // This assigns RecoveryType before any check, even when the method then
                         // reports an error.
-                        this.ActionSetting.RecoveryType = BC.RecoveryType.Custom;
+                        this.ActionSetting.RecoveryType = RecoveryType.Custom;
                         string dllName = string.Empty;
                         if (comboCustomDll.Text != null)
                         {
