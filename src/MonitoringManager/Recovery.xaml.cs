@@ -60,7 +60,7 @@ namespace ZennoTo.MonitoringManager
                 // The editable text box is a template part and only exists after the combo's
                 // template is applied, so MaxLength is set in Loaded. This caps a typed DLL name
                 // at 256 characters.
-                comboCustomDll.Loaded += (e, x) =>
+                comboCustomDll.Loaded += (sender, args) =>
                 {
                     // エディタ ボックス テキスト
                     TextBox tb = comboCustomDll.Template.FindName("PART_EditableTextBox", comboCustomDll) as TextBox;
