@@ -188,28 +188,28 @@ namespace ZennoTo.MonitoringManager
     {
       // Only validity, interval, name and the log and event flags are compared here. Other edits
       // do not make this return true. int.Parse throws on non-integer interval text.
-      bool oldValueQueried = false;
+      bool hasChanged = false;
       // 格納した情報が実際に変更されているかどうかを判定
       if (this.m_actionEventlog.Validity != ((bool)checkValidity.IsChecked ? ActionValidity.Valid : ActionValidity.Invalid))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.CheckInterval != (int.Parse(textTerm.textBox.Text) * 1000))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.Name != textName.Text.Trim())
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.LogApplication != ((bool)checkLogApplication.IsChecked ? 1 : 0))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.LogSecurity != ((bool)checkLogSecurity.IsChecked ? 1 : 0))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.LogSystem != ((bool)checkLogSystem.IsChecked ? 1 : 0))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.EventError != ((bool)checkEventError.IsChecked ? 1 : 0))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.EventWarning != ((bool)checkEventAlert.IsChecked ? 1 : 0))
-        oldValueQueried = true;
+        hasChanged = true;
       if (this.m_actionEventlog.EventInformation != ((bool)checkEventInformation.IsChecked ? 1 : 0))
-        oldValueQueried = true;
+        hasChanged = true;
 
-      return oldValueQueried;
+      return hasChanged;
     }
 
     /// <summary>
