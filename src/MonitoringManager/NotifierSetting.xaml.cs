@@ -312,13 +312,13 @@ namespace ZennoTo.MonitoringManager
                 // clears the preview, but the tooltip keeps the path, so OK saves it unchanged.
                 if (path.Length <= 0)
                 {
-                    this.imageBackGroundPreview.Source = (ImageSource)(new BitmapImage(new Uri("../Images/G015.png", UriKind.Relative)));
+                    this.imageBackGroundPreview.Source = new BitmapImage(new Uri("../Images/G015.png", UriKind.Relative));
                 }
                 else if (System.IO.File.Exists(path))
                 {
                     // Uri(path) needs an absolute path, which the file dialog supplies. A relative
                     // path throws and ends in the message below.
-                    this.imageBackGroundPreview.Source = (ImageSource)(new BitmapImage(new Uri(path)));
+                    this.imageBackGroundPreview.Source = new BitmapImage(new Uri(path));
                 }
                 else
                 {
