@@ -54,8 +54,8 @@ namespace ZennoTo.MonitoringManager
       // Empty input counts as valid.
       bool ret = true;
 
-      for(int i = str.Length, cnt=0; cnt < i; cnt++) {
-        Char c = str[cnt];
+      for(int len = str.Length, i=0; i < len; i++) {
+        Char c = str[i];
         ret &= Char.IsDigit(c);
       }
 
