@@ -179,43 +179,39 @@ namespace ZennoTo.MonitoringManager
 
             if (checkProc.CheckServerName(this.textName.Text, false) == false)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" +
-                                                    "設定名が正しくありません。以下の文字は使用できません。" + "\r\n" +
-                                                    "{1}", m_actionCustom.Name, checkProc.INVALID_STRING_SERVER), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\n設定名が正しくありません。以下の文字は使用できません。\r\n{1}", m_actionCustom.Name, checkProc.INVALID_STRING_SERVER), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             if (checkProc.CheckNumeric(this.textTerm.textBox.Text, false) == false)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" + "送信間隔が正しくありません。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\n送信間隔が正しくありません。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             if (checkProc.CheckNumeric(this.textRetry.textBox.Text, false) == false)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" + "リトライ回数が正しくありません。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\nリトライ回数が正しくありません。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             // A null and a blank DLL name give the same message.
             if (this.comboCustomDll.Text == null)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" + "DLL名を入力してください。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\nDLL名を入力してください。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             if (this.comboCustomDll.Text.Trim().Length <= 0)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" + "DLL名を入力してください。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\nDLL名を入力してください。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             // The untrimmed text is checked for invalid file-name characters.
             if (checkProc.CheckFileName(this.comboCustomDll.Text, false) == false)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" +
-                                                    "DLL名が正しくありません。以下の文字は使用できません。" + "\r\n" +
-                                                    "{1}", m_actionCustom.Name, checkProc.INVALID_STRING_FILE), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\nDLL名が正しくありません。以下の文字は使用できません。\r\n{1}", m_actionCustom.Name, checkProc.INVALID_STRING_FILE), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             if (this.textCustomClass.Text.Trim().Length <= 0)
             {
-                MessageBox.Show(String.Format("[{0}]" + "\r\n" + "名前空間とクラス名を入力してください。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(String.Format("[{0}]\r\n名前空間とクラス名を入力してください。", m_actionCustom.Name), "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 

@@ -214,26 +214,26 @@ namespace ZennoTo.MonitoringManager
 
             if (!checker.CheckServerName(textName.Text, false))
             {
-                MessageBox.Show("[" + m_actionDatabase.Name + "]" + "\r\n" + "設定名が正しくありません。以下の文字は使用できません。\r\n" + checker.INVALID_STRING_SERVER, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionDatabase.Name + "]\r\n設定名が正しくありません。以下の文字は使用できません。\r\n" + checker.INVALID_STRING_SERVER, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
             if(!checker.CheckNumeric(textTerm.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionDatabase.Name + "]" + "\r\n" + "チェック間隔が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionDatabase.Name + "]\r\nチェック間隔が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
             if (!checker.CheckNumeric(textRetry.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionDatabase.Name + "]" + "\r\n" + "リトライ回数が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionDatabase.Name + "]\r\nリトライ回数が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
             // A DSN made only of whitespace counts as empty.
             if (textDSN.Text.Trim().Length <= 0)
             {
-                MessageBox.Show("[" + m_actionDatabase.Name + "]" + "\r\n" + "DSN名を入力してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionDatabase.Name + "]\r\nDSN名を入力してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
@@ -243,7 +243,7 @@ namespace ZennoTo.MonitoringManager
             {
                 if (textTable.Text.Trim().Length <= 0)
                 {
-                    MessageBox.Show("[" + m_actionDatabase.Name + "]" + "\r\n" + "テーブル名を入力してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBox.Show("[" + m_actionDatabase.Name + "]\r\nテーブル名を入力してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return true;
                 }
             }

@@ -118,25 +118,25 @@ namespace ZennoTo.MonitoringManager
 
             if (!checker.CheckServerName(textName.Text, false))
             {
-                MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "設定名が正しくありません。以下の文字は使用できません。\r\n" + checker.INVALID_STRING_SERVER, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionHardware.Name + "]\r\n設定名が正しくありません。以下の文字は使用できません。\r\n" + checker.INVALID_STRING_SERVER, "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
             if (!checker.CheckNumeric(textTerm.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "チェック間隔が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionHardware.Name + "]\r\nチェック間隔が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
             if (!checker.CheckNumeric(textRetry.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "リトライ回数が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionHardware.Name + "]\r\nリトライ回数が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
 
             if (!checker.CheckNumeric(numericUpDownCPU.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "CPU使用率の閾値が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionHardware.Name + "]\r\nCPU使用率の閾値が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             else
@@ -146,14 +146,14 @@ namespace ZennoTo.MonitoringManager
                 int input = int.Parse(numericUpDownCPU.textBox.Text);
                 if (input <= 0 || input > 100)
                 {
-                    MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "CPU使用率の閾値は1～100を指定してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBox.Show("[" + m_actionHardware.Name + "]\r\nCPU使用率の閾値は1～100を指定してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return true;
                 }
             }
 
             if (!checker.CheckNumeric(numericUpDownRAM.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "メモリ使用率の閾値が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionHardware.Name + "]\r\nメモリ使用率の閾値が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             else
@@ -161,14 +161,14 @@ namespace ZennoTo.MonitoringManager
                 int input = int.Parse(numericUpDownRAM.textBox.Text);
                 if (input <= 0 || input > 100)
                 {
-                    MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "メモリ使用率の閾値は1～100を指定してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBox.Show("[" + m_actionHardware.Name + "]\r\nメモリ使用率の閾値は1～100を指定してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return true;
                 }
             }
 
             if (!checker.CheckNumeric(numericUpDownHDD.textBox.Text, false))
             {
-                MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "ドライブ使用率の閾値が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show("[" + m_actionHardware.Name + "]\r\nドライブ使用率の閾値が正しくありません。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return true;
             }
             else
@@ -176,7 +176,7 @@ namespace ZennoTo.MonitoringManager
                 int input = int.Parse(numericUpDownHDD.textBox.Text);
                 if (input <= 0 || input > 100)
                 {
-                    MessageBox.Show("[" + m_actionHardware.Name + "]" + "\r\n" + "ドライブ使用率の閾値は1～100を指定してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBox.Show("[" + m_actionHardware.Name + "]\r\nドライブ使用率の閾値は1～100を指定してください。", "ZennoTo", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return true;
                 }
             }
