@@ -188,7 +188,7 @@ namespace ZennoTo.MonitoringManager.TaskTray
 				// it from being counted again.
 				foreach (BaseComponents.MMAction action in target.ActionList)
 				{
-					if (action.Validity == 1)
+					if (action.Validity == BaseComponents.ActionValidity.Valid)
 					{
 						monitorCount++;
 						break;
