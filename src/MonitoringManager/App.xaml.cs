@@ -38,12 +38,12 @@ namespace ZennoTo.MonitoringManager
 					// argument at all leads to exit without opening a window, and the
 					// single-instance check is never reached, so this mode works while another
 					// copy is running.
-					if (e.Args[0].ToString() == SERVICE_START_ARGUMENT)
+					if (e.Args[0] == SERVICE_START_ARGUMENT)
 					{
 						// all operations are failed. ignored.
 						g_ManagerMain.StartWatchdogService();
 					}
-					else if (e.Args[0].ToString() == SERVICE_STOP_ARGUMENT)
+					else if (e.Args[0] == SERVICE_STOP_ARGUMENT)
 					{
 						// all operations are failed. ignored.
 						g_ManagerMain.StopWatchdogService();
