@@ -61,7 +61,7 @@ namespace ZennoTo.MonitoringManager
 
 			try
 			{
-				bool bExist = false;
+				bool bOwnsMutex = false;
 
 				// アプリケーションが起動しているかチェック
 				g_mutex = new System.Threading.Mutex(false, "Global\\{12402E67-9BBC-4AC5-96C8-8E65435FFCFE}");
@@ -69,8 +69,8 @@ namespace ZennoTo.MonitoringManager
 				// A zero timeout returns at once. True means this process now owns the mutex;
 				// false means another copy holds it. An abandoned mutex throws, which lands in the
 				// catch below.
-				bExist = g_mutex.WaitOne(0, false);
-				if (bExist)
+				bOwnsMutex = g_mutex.WaitOne(0, false);
+				if (bOwnsMutex)
 				{
 					// 設定ファイルの読み込み
 					string fileName = String.Empty;
