@@ -516,8 +516,7 @@ namespace ZennoTo.MonitoringManager
             try
             {
                 watchResult.FolderPath = Path.GetDirectoryName(filePath);
-                WatchdogResultGeneral watchResultGeneral = watchResult.ReadResult();
-                return watchResultGeneral;
+                return watchResult.ReadResult();
             }
             catch (Exception ex)
             {
@@ -534,8 +533,7 @@ namespace ZennoTo.MonitoringManager
             ActionResult result = new ActionResult();
             try
             {
-                ResultGeneral resultGeneral = result.ReadResult(filePath);
-                return resultGeneral;
+                return result.ReadResult(filePath);
             }
             catch (Exception ex)
             {
