@@ -208,20 +208,20 @@ namespace ZennoTo.MonitoringManager
         /// </summary>
         public void RemoveServerPcitureInfo(int serverID)
         {
-            MManagerServerPicture serverpictureInfo2 = null;
+            MManagerServerPicture serverpictureInfo = null;
 
             foreach (MManagerServerPicture serverpicture in ManagerData.ServerPictureList)
             {
                 if (serverpicture.TargetServerID == serverID)
                 {
-                    serverpictureInfo2 = serverpicture;
+                    serverpictureInfo = serverpicture;
                     break;
                 }
             }
 
-            if (serverpictureInfo2 != null)
+            if (serverpictureInfo != null)
             {
-                ManagerData.ServerPictureList.Remove(serverpictureInfo2);
+                ManagerData.ServerPictureList.Remove(serverpictureInfo);
             }
         }
 
