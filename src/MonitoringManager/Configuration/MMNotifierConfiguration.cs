@@ -105,7 +105,7 @@ namespace ZennoTo.MonitoringManager.Configuration
         private void ReadXml(XmlReader reader)
         {
             XmlSerializer serializerNotifierSetting = new XmlSerializer(typeof(MMNotifierSetting));
-            XmlSerializer seralizerNorifierMail = new XmlSerializer(typeof(MMNotifierMail));
+            XmlSerializer serializerNotifierMail = new XmlSerializer(typeof(MMNotifierMail));
 
             while (reader.Read())
             {
@@ -148,7 +148,7 @@ namespace ZennoTo.MonitoringManager.Configuration
 
                 if (reader.LocalName.ToUpper() == "mail".ToUpper())
                 {
-                    MMNotifierMail ret = seralizerNorifierMail.Deserialize(reader) as MMNotifierMail;
+                    MMNotifierMail ret = serializerNotifierMail.Deserialize(reader) as MMNotifierMail;
                     if (ret != null)
                     {
                         // Ports outside 0 to 65535 reset to the protocol default, e.g. 70000
@@ -228,8 +228,8 @@ namespace ZennoTo.MonitoringManager.Configuration
             // two types serialize under must match those names.
             serializerNotifierSetting.Serialize(writer, this.NotifierSetting, nameSpace);
 
-            XmlSerializer seralizerNorifierMail = new XmlSerializer(typeof(MMNotifierMail));
-            seralizerNorifierMail.Serialize(writer, this.NotifierMail, nameSpace);
+            XmlSerializer serializerNotifierMail = new XmlSerializer(typeof(MMNotifierMail));
+            serializerNotifierMail.Serialize(writer, this.NotifierMail, nameSpace);
 
             writer.WriteEndElement();
         }
