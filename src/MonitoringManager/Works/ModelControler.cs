@@ -416,9 +416,8 @@ namespace ZennoTo.MonitoringManager.Works
         {
             string resourceKey = string.Empty;
 
-            ConnectionMode tempMode = mode;
             //ConnectionMode.Safe => 送信は青、受信は緑に表示させる仕様のため、分ける必要がある。
-            switch (tempMode)
+            switch (mode)
             {
                 case ConnectionMode.None:
                     resourceKey = "connectionGrayAnimation";
