@@ -791,13 +791,13 @@ namespace ZennoTo.MonitoringManager.Works
         {
             // Configuration entries without a model, and models without an entry, are left
             // unchanged.
-            foreach (MMTargetServer tempServerConfiguration in serverConfiguration.Values)
+            foreach (MMTargetServer targetServer in serverConfiguration.Values)
             {
                 foreach (_2DModelControl serverModel in m_serverList)
                 {
-                    if (serverModel.ServerID == tempServerConfiguration.ServerID)
+                    if (serverModel.ServerID == targetServer.ServerID)
                     {
-                        serverModel.UpdateProperty(tempServerConfiguration);
+                        serverModel.UpdateProperty(targetServer);
                         break;
                     }
                 }
@@ -886,18 +886,18 @@ namespace ZennoTo.MonitoringManager.Works
         public List<int> GetEditedServerIDList()
         {
             // Each ID is listed once, even if several models share it.
-            List<int> temp = new List<int>();
+            List<int> editedServerIDList = new List<int>();
             foreach (_2DModelControl serverModel in m_serverList)
             {
                 if (serverModel.GetIsEditedProperty())
                 {
-                    if (!temp.Contains(serverModel.ServerID))
+                    if (!editedServerIDList.Contains(serverModel.ServerID))
                     {
-                        temp.Add(serverModel.ServerID);
+                        editedServerIDList.Add(serverModel.ServerID);
                     }
                 }
             }
-            return temp;
+            return editedServerIDList;
         }
 
         #endregion
