@@ -684,7 +684,7 @@ namespace ZennoTo.MonitoringManager.Works
         /// <param name="camera"></param>
         /// <param name="beforeMovingCameraPosition"></param>
         /// <returns></returns>
-        public Storyboard CreateStoryboardSphereLongShot(ProjectionCamera camera, Point3D beforeMovingCameraPosition, Vector3D beforeMovingCameraLockDirection)
+        public Storyboard CreateStoryboardSphereLongShot(ProjectionCamera camera, Point3D beforeMovingCameraPosition, Vector3D beforeMovingCameraLookDirection)
         {
             // From is read from the camera when this storyboard is built, so build it while the
             // camera is at the close-up position. The saved position and direction must be
@@ -703,7 +703,7 @@ namespace ZennoTo.MonitoringManager.Works
             Vector3DAnimation resetdirection = new Vector3DAnimation
             {
                 From = camera.LookDirection,
-                To = beforeMovingCameraLockDirection,
+                To = beforeMovingCameraLookDirection,
                 Duration = new Duration(new TimeSpan(0, 0, 0, 0, 600))
             };
             Storyboard.SetTargetName(resetdirection, "camera");
