@@ -168,12 +168,12 @@ namespace ZennoTo.MonitoringManager.UserControls
                 // The 5 seconds are split in proportion to the widths, so both phases scroll at
                 // the same speed. For example, a width1 of 300 and a width2 of 100 give 3.75 s for
                 // the left column and 1.25 s for the text.
-                m_storyboardLeft = CreateGridLengthStoryboard(gridColumnLeft, (Double)(allSeconds * width1 / (width1 + width2)), width1);
+                m_storyboardLeft = CreateGridLengthStoryboard(gridColumnLeft, allSeconds * width1 / (width1 + width2), width1);
                 // The left column collapses first and then hands over to the content storyboard.
                 // m_storyboardContent is assigned on the next line, before Begin, so it is never
                 // null when this runs.
                 m_storyboardLeft.Completed += (sender, e) => { SetGridColumnWidth(gridColumnLeft, 0); m_storyboardContent.Begin(); };
-                m_storyboardContent = CreateGridLengthStoryboard(gridColumnContent, (Double)(allSeconds * width2 / (width1 + width2)), width2);
+                m_storyboardContent = CreateGridLengthStoryboard(gridColumnContent, allSeconds * width2 / (width1 + width2), width2);
                 // Each finished pass calls StartFlowText again. The loop ends only when that call
                 // sees m_isExecuteFlow false.
                 m_storyboardContent.Completed += (sender, e) => { SetGridColumnWidth(gridColumnContent, 0); StartFlowText(); };
