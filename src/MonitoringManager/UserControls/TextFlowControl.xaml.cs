@@ -152,8 +152,8 @@ namespace ZennoTo.MonitoringManager.UserControls
         {
             if (!m_isExecuteFlow) return;
             Int32 allSeconds = 5;
-            Double width1 = 0;
-            Double width2 = 0;
+            Double leftWidth = 0;
+            Double contentWidth = 0;
 
             // The work is queued at ApplicationIdle so that ActualWidth is read after layout has
             // measured the current text.
@@ -161,19 +161,19 @@ namespace ZennoTo.MonitoringManager.UserControls
             {
                 // A suspend or a STOP status may have come while this waited in the queue.
                 if (!m_isExecuteFlow || (m_TextFlowStatus != TextFlowStatus.ALERT && m_TextFlowStatus != TextFlowStatus.NORMAL)) return;
-                width1 = this.ActualWidth;
-                width2 = textFlowCharactors.ActualWidth;
-                SetGridColumnWidth(gridColumnLeft, width1);
-                SetGridColumnWidth(gridColumnContent, width2);
+                leftWidth = this.ActualWidth;
+                contentWidth = textFlowCharactors.ActualWidth;
+                SetGridColumnWidth(gridColumnLeft, leftWidth);
+                SetGridColumnWidth(gridColumnContent, contentWidth);
                 // The 5 seconds are split in proportion to the widths, so both phases scroll at
-                // the same speed. For example, a width1 of 300 and a width2 of 100 give 3.75 s for
-                // the left column and 1.25 s for the text.
-                m_storyboardLeft = CreateGridLengthStoryboard(gridColumnLeft, allSeconds * width1 / (width1 + width2), width1);
+                // the same speed. For example, a leftWidth of 300 and a contentWidth of 100 give
+                // 3.75 s for the left column and 1.25 s for the text.
+                m_storyboardLeft = CreateGridLengthStoryboard(gridColumnLeft, allSeconds * leftWidth / (leftWidth + contentWidth), leftWidth);
                 // The left column collapses first and then hands over to the content storyboard.
                 // m_storyboardContent is assigned on the next line, before Begin, so it is never
                 // null when this runs.
                 m_storyboardLeft.Completed += (sender, e) => { SetGridColumnWidth(gridColumnLeft, 0); m_storyboardContent.Begin(); };
-                m_storyboardContent = CreateGridLengthStoryboard(gridColumnContent, allSeconds * width2 / (width1 + width2), width2);
+                m_storyboardContent = CreateGridLengthStoryboard(gridColumnContent, allSeconds * contentWidth / (leftWidth + contentWidth), contentWidth);
                 // Each finished pass calls StartFlowText again. The loop ends only when that call
                 // sees m_isExecuteFlow false.
                 m_storyboardContent.Completed += (sender, e) => { SetGridColumnWidth(gridColumnContent, 0); StartFlowText(); };
