@@ -390,16 +390,16 @@ namespace ZennoTo.MonitoringManager.UserControls
                 // once, and that handler reads the current step.
                 var story = new Storyboard();
 
-                ThicknessAnimation mtab = new ThicknessAnimation();
+                ThicknessAnimation marginAnimation = new ThicknessAnimation();
                 //あに 移動先を指定。
-                mtab.To = new Thickness(Left, Top, 0, 0);
-                mtab.Duration = new Duration(TimeSpan.FromMilliseconds(500));
+                marginAnimation.To = new Thickness(Left, Top, 0, 0);
+                marginAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(500));
                 //あに ここで対象オブジェクトを指定
-                Storyboard.SetTarget(mtab, this);
+                Storyboard.SetTarget(marginAnimation, this);
                 // Margin acts as the position because the control is aligned left and top in XAML.
                 // Left and Top are therefore offsets from the parent's top-left corner.
-                Storyboard.SetTargetProperty(mtab, new PropertyPath(Control.MarginProperty));
-                story.Children.Add(mtab);
+                Storyboard.SetTargetProperty(marginAnimation, new PropertyPath(Control.MarginProperty));
+                story.Children.Add(marginAnimation);
 
                 DoubleAnimation HeightAnime = new DoubleAnimation();
                 HeightAnime.Duration = new Duration(TimeSpan.FromMilliseconds(500));
