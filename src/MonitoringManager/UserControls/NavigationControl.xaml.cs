@@ -361,7 +361,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         {
             string message = string.Empty;
 
-            message = "説明をスキップしてよろしいですか？" + "\r\n" +
+            message = "説明をスキップしてよろしいですか？\r\n" +
                 "基本操作の説明は弊社ホームページでもご覧になれます。";
 
             if (MessageBox.Show(message, "ZennoTo", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -429,7 +429,7 @@ namespace ZennoTo.MonitoringManager.UserControls
         {
             string message = string.Empty;
 
-            message = "説明を中断してよろしいですか？" + "\r\n" +
+            message = "説明を中断してよろしいですか？\r\n" +
                 "基本操作の説明は弊社ホームページでもご覧になれます。";
 
             if (MessageBox.Show(message, "ZennoTo", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
