@@ -64,9 +64,8 @@ namespace ZennoTo.MonitoringManager.Works
         /// </summary>
         public void ControlServiceWithAdmin(bool isStart)
         {
-            string filePath = Assembly.GetExecutingAssembly().Location;
             ProcessStartInfo info = new ProcessStartInfo();
-            info.FileName = filePath;
+            info.FileName = Assembly.GetExecutingAssembly().Location;
             // The runas verb is honoured only through the shell, so UseShellExecute must stay
             // true.
             info.UseShellExecute = true;
