@@ -49,7 +49,7 @@ namespace ZennoTo.MonitoringManager
 
     // カメラ関連
     private Point3D m_beforeMovingCameraPosition = new Point3D();
-    private Vector3D m_beforeMovingCameraLockDirection = new Vector3D();
+    private Vector3D m_beforeMovingCameraLookDirection = new Vector3D();
     private double m_lastRotateAngle = 0;           // アニメーション後の回転軸付近のy,x平面上の角度（絶対角）
     private double m_totalRotateAngle = 0;          // アニメーション後の回転軸付近のy,x平面上の角度（相対角）
     /// <summary>
@@ -1601,7 +1601,7 @@ namespace ZennoTo.MonitoringManager
         return;
       }
       m_beforeMovingCameraPosition = this.camera.Position;
-      m_beforeMovingCameraLockDirection = this.camera.LookDirection;
+      m_beforeMovingCameraLookDirection = this.camera.LookDirection;
       // Snapshot compared in buttonWrite_Click to detect a changed per-circle count. The camera
       // position and direction are kept so the zoom-out can return to them.
       m_maxServerCountPerCircleBeforeEditValue = m_managerConfiguration.ManagerData.ServersPerCircle;
@@ -1749,10 +1749,10 @@ namespace ZennoTo.MonitoringManager
           // After a rebuild the camera sits at the default for the new circle count. The zoom-out
           // target is moved there instead of to the pre-zoom position.
           m_beforeMovingCameraPosition = camera.Position;
-          m_beforeMovingCameraLockDirection = camera.LookDirection;
+          m_beforeMovingCameraLookDirection = camera.LookDirection;
         }
 
-        Storyboard sphereZoomStoryBoard = m_modelControler.CreateStoryboardSphereLongShot(this.camera, m_beforeMovingCameraPosition, m_beforeMovingCameraLockDirection);
+        Storyboard sphereZoomStoryBoard = m_modelControler.CreateStoryboardSphereLongShot(this.camera, m_beforeMovingCameraPosition, m_beforeMovingCameraLookDirection);
         sphereZoomStoryBoard.Completed += new EventHandler(storyboardEnd_Completed);
         sphereZoomStoryBoard.FillBehavior = System.Windows.Media.Animation.FillBehavior.Stop;
 
@@ -1769,7 +1769,7 @@ namespace ZennoTo.MonitoringManager
     private void storyboardEnd_Completed(object sender, EventArgs e)
     {
       camera.Position = m_beforeMovingCameraPosition;
-      camera.LookDirection = m_beforeMovingCameraLockDirection;
+      camera.LookDirection = m_beforeMovingCameraLookDirection;
       // Server clicks from the panel stay ignored until the zoom-out has fully finished.
       // FillBehavior.Stop is why the final camera values are set here explicitly.
       m_isShowingNotifierSettings = false;
