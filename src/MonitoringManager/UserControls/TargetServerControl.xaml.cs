@@ -915,17 +915,16 @@ namespace ZennoTo.MonitoringManager.UserControls
                     break;
                 }
             }
-            // This overload raises ServerActionDeleteRequest with the deleted action.
-            OnServerTypeActionAddingRequest(deleteAction);
+            OnServerActionDeleteRequest(deleteAction);
         }
 
         /// <summary>
-        /// ほかのアクションのサーバーにその種別をサーバー種別に追加するように伝える
+        /// 削除したアクションを伝える
         /// </summary>
         /// <param name="deleteAction"></param>
-        protected virtual void OnServerTypeActionAddingRequest(MMAction deleteAction)
+        protected virtual void OnServerActionDeleteRequest(MMAction deleteAction)
         {
-            App.g_log.Write(LogLevel.DEBUG, "Receive OnServerTypeActionAddingRequest.", "TargetServerControl::OnServerTypeActionAddingRequest");
+            App.g_log.Write(LogLevel.DEBUG, "Receive OnServerActionDeleteRequest.", "TargetServerControl::OnServerActionDeleteRequest");
             if (ServerActionDeleteRequest != null)
             {
                 ServerActionDeleteRequest(this, deleteAction);
