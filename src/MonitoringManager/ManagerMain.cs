@@ -47,6 +47,10 @@ namespace ZennoTo.MonitoringManager
         private TaskTrayIcon m_TaskTrayIcon;
         private FileChecker m_fileChecker;
         /// <summary>
+        /// The folder StartFileChecker watches, where watchdog.result is read at startup too.
+        /// </summary>
+        private string m_resultFolder;
+        /// <summary>
         /// Starting from the current time means a result file written before startup is still
         /// processed unless its LastUpdate matches exactly.
         /// </summary>
@@ -110,12 +114,7 @@ namespace ZennoTo.MonitoringManager
 
             // WatchdogResultを読み込んでみる
             WatchdogResult watchResult = new WatchdogResult();
-            // The folder StartFileChecker watches: WatchdogResult's default folder, or the "result"
-            // folder of an existing server configuration folder.
-            if (Directory.Exists(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder))
-            {
-                watchResult.FolderPath = Path.Combine(m_managerConfiguration.ManagerData.SpaceInfo.ServerConfigurationFolder, "result");
-            }
+            watchResult.FolderPath = m_resultFolder;
             WatchdogResultGeneral watchResultGeneral = watchResult.ReadResult();
             if (watchResultGeneral == null)
             {
@@ -257,6 +256,7 @@ namespace ZennoTo.MonitoringManager
                     App.g_log.Write(LogLevel.INFO, "folder:" + globalResultDir, "ManagerMain::StartFileChecker");
 
                 }
+                m_resultFolder = globalResultDir;
                 // The checker is built even when the chosen directory does not exist. Any failure
                 // here is only reported to the user and logged.
                 m_fileChecker = new FileChecker(globalResultDir);
